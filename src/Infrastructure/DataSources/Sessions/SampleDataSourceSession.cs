@@ -1,0 +1,53 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.DataSources;
+
+namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions
+{
+    /// <summary>
+    /// Session over sample data; the test always succeeds and every feature is reported available.
+    /// </summary>
+    public sealed class SampleDataSourceSession : ISampleDataSourceSession
+    {
+        public SampleDataSourceSession( SampleDataSource dataSource )
+        {
+            SampleDataSource = dataSource ?? throw new ArgumentNullException( nameof( dataSource ) );
+        }
+
+        public SampleDataSource SampleDataSource { get; }
+
+        #region IDataSourceSession
+
+        public IDataSource DataSource => SampleDataSource;
+
+        public Task Test( CancellationToken cancellationToken )
+        {
+            return Task.FromResult( true );
+        }
+
+        public void Reset()
+        {
+        }
+
+        /// <summary>
+        /// Sample data has no user, so the display text is null.
+        /// </summary>
+        public Task<string> GetUserInformationDisplayTextAsync( CancellationToken cancellationToken = new CancellationToken() )
+        {
+            return Task.FromResult<string>( null );
+        }
+
+        public Task<DataSourceFeatureState> Test( DataSourceFeature feature, CancellationToken cancellationToken = new CancellationToken() )
+        {
+            return Task.FromResult( DataSourceFeatureState.Available );
+        }
+
+        public Task<bool> HasFeature( DataSourceFeature feature, CancellationToken cancellationToken = new CancellationToken() )
+        {
+            return Task.FromResult( true );
+        }
+        #endregion
+
+    }
+}
