@@ -1,0 +1,77 @@
+// Stand-in replacement for the credential and login request handler types of the outside API client library.
+using System;
+using System.Threading.Tasks;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
+
+namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities
+{
+	public interface ICredential
+	{
+		/// <summary>The name that identifies the user of this credential.</summary>
+		string DisplayId { get; }
+	}
+
+	public sealed class UsernamePasswordCredential : ICredential
+	{
+		public UsernamePasswordCredential( string username, string password )
+		{
+			Username = username;
+			Password = password;
+		}
+
+		public string Username { get; }
+		public string Password { get; }
+		public string DisplayId => Username;
+	}
+
+	public sealed class CertificateCredential : ICredential
+	{
+		public CertificateCredential( string subject )
+		{
+			DisplayId = subject;
+		}
+
+		public string DisplayId { get; }
+	}
+
+	public sealed class OAuthTokenCredential : ICredential
+	{
+		public OAuthTokenCredential( string displayId, string accessToken )
+		{
+			DisplayId = displayId;
+			AccessToken = accessToken;
+		}
+
+		public string DisplayId { get; }
+		public string AccessToken { get; }
+	}
+}
+
+namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Client
+{
+	public interface ICredentialLoginRequestHandler
+	{
+		UsernamePasswordCredential CredentialRequest( Uri uri );
+		Task<UsernamePasswordCredential> CredentialRequestAsync( Uri uri );
+	}
+
+	public interface ICertificateLoginRequestHandler
+	{
+		CertificateCredential CertificateRequest( Uri uri, bool preferHardwareCertificate = false );
+		Task<CertificateCredential> CertificateRequestAsync( Uri uri, bool preferHardwareCertificate = false );
+	}
+
+	public interface IOAuthLoginRequestHandler
+	{
+		OAuthTokenCredential OAuthRequest( Uri uri, string refreshToken = null );
+		Task<OAuthTokenCredential> OAuthRequestAsync( Uri uri, string refreshToken = null );
+	}
+
+	/// <summary>
+	/// Asked for a credential whenever a service needs a login; a null answer means the login was cancelled.
+	/// </summary>
+	public interface ILoginRequestHandler : ICredentialLoginRequestHandler, ICertificateLoginRequestHandler, IOAuthLoginRequestHandler
+	{
+		void InvalidateCache( Uri uri );
+	}
+}
