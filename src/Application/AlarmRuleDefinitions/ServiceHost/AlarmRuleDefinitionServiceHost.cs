@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 			if( dataSourceSession == null )
 				throw new ArgumentNullException( nameof( dataSourceSession ) );
 
-			return dataSourceSession.HasFeature( DataSourceFeature.AlarmRuleDefinitions, cancellationToken );
+			return dataSourceSession.HasFeature( DataSourceFeature.Alarms, cancellationToken );
 		}
 
 		public Task<ICompletionHandle> BeginReplaceDataSource( IDataSourceSession dataSourceSession, CancellationToken cancellationToken )
