@@ -52,7 +52,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 
             var notification = new NotificationBuilder();
 
-            while (reader.Read())
+            while (reader.Read() && reader.TokenType != JsonToken.EndObject)
             {
                 if (reader.TokenType == JsonToken.PropertyName)
                 {
@@ -299,17 +299,16 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
                     break;
                 case NotificationService.NotificationPropertyDataType.Int:
                     // The value is always read as a string and converted with invariant culture,
-                    // so "1.5" parses the same on every machine; a null value converts to 0, 0.0,
-                    // false or DateTime.MinValue instead of throwing.
+                    // so "1.5" parses the same on every machine; a null value converts to 0, 0.0 or
+                    // false instead of throwing (a null date throws).
                     objectValue = Convert.ToInt32(value, CultureInfo.InvariantCulture);
                     break;
                 case NotificationService.NotificationPropertyDataType.Double:
                     objectValue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     break;
                 case NotificationService.NotificationPropertyDataType.DateTime:
-                    // Produces a DateTime, whereas the mapping path and the writer use
-                    // DateTimeOffset.
-                    objectValue = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
+                    // A DateTimeOffset, as the mapping path and the writer use.
+                    objectValue = DateTimeOffset.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case NotificationService.NotificationPropertyDataType.Bool:
                     objectValue = Convert.ToBoolean(value, CultureInfo.InvariantCulture);

@@ -10,5 +10,30 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 		{
 			return !source.Any();
 		}
+
+		public static bool IsNullOrEmpty<T>( this IEnumerable<T> source )
+		{
+			return source == null || !source.Any();
+		}
+
+		public static IEnumerable<T> FilterNull<T>( this IEnumerable<T> source ) where T : class
+		{
+			return source.Where( item => item != null );
+		}
+
+		/// <summary>
+		/// Same keys with equal values (by the values' default equality).
+		/// </summary>
+		public static bool DictionaryEquals<TKey, TValue>( this IReadOnlyDictionary<TKey, TValue> source, IReadOnlyDictionary<TKey, TValue> other )
+		{
+			if( ReferenceEquals( source, other ) )
+				return true;
+
+			if( source == null || other == null || source.Count != other.Count )
+				return false;
+
+			var valueComparer = EqualityComparer<TValue>.Default;
+			return source.All( pair => other.TryGetValue( pair.Key, out var value ) && valueComparer.Equals( pair.Value, value ) );
+		}
 	}
 }

@@ -123,7 +123,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
                 // for its sort. It therefore shares that builder and needs no step-by-step
                 // construction. Because the builder is shared, the later loops over custom indices
                 // add to or remove from that same builder a second time.
-                if(indexCriteria.SearchString == String.Empty && indexCriteria.Filter == NotificationFilter.None)
+                if(indexCriteria.SearchString == String.Empty && indexCriteria.Filter == NotificationFilterCriterion.None)
                 {
                     indexBuilder = GetDefaultIndex(indexCriteria.GroupSort);
                 }

@@ -6,7 +6,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Se
 	using System.Threading.Tasks;
 
 	using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox;
-	using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox.InboxIndex;
+	using static Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox.InboxIndex;
 
 	public sealed class EmptyNotificationInboxService : INotificationInboxService, IDisposable
 	{

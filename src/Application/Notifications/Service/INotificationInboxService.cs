@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox.InboxIndex;
+using static Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox.InboxIndex;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Service {
   /// <summary>

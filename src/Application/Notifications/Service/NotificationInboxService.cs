@@ -10,7 +10,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications.Compare
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications.Merger;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications.Repositories;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox.InboxIndex;
+using static Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox.InboxIndex;
 using System.Threading.Tasks;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Service {

@@ -85,8 +85,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Se
         throw new ArgumentNullException(nameof(dataSourceSession));
       }
 
-      // Only sessions that offer the Query feature are accepted.
-      return dataSourceSession.HasFeature(DataSourceFeature.Query, default);
+      // Only sessions that offer the Notifications feature are accepted.
+      return dataSourceSession.HasFeature(DataSourceFeature.Notifications, default);
     }
 
     /// <inheritdoc />
