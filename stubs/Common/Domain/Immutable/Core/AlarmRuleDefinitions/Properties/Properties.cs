@@ -184,7 +184,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefiniti
 				case double _:
 				case float _:
 				case decimal _: return new ValueContainer( ValueType.Double, Convert.ToDouble( value ) );
-				case DateTime _:
+				case System.DateTime _:
 				case DateTimeOffset _: return new ValueContainer( ValueType.DateTime, value );
 				default: throw new ArgumentException( $"Values of type {value.GetType()} cannot be held.", nameof( value ) );
 			}
