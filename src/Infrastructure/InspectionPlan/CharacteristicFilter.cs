@@ -13,6 +13,8 @@ using Catalog = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Catalog;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPlan
 {
+    using Configuration = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Configuration;
+
     /// <summary>
     /// Filters characteristic items by a name filter and attribute conditions, by turning each item
     /// into an entity the Qdb filter can test.

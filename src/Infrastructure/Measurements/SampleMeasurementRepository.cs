@@ -8,6 +8,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AttributeFilter;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements.Exceptions;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Data.Strategies;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 {
@@ -119,13 +120,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
         public Task<IEnumerable<Measurement>> GetMeasurementsAsync(Measurement referenceMeasurement, Guid partUuid, Guid characteristicUuid, SearchDirection searchDirection,
             int numberOfMeasurements, AttributeFilterConditions? attributeFilters, CancellationToken cancellationToken = default)
         {
-            return Task.FromResult(GetMeasurements(referenceMeasurement, partUuid, characteristicUuid, searchDirection, numberOfMeasurements));
+            return Task.FromResult(GetMeasurements(referenceMeasurement, partUuid, characteristicUuid, searchDirection, numberOfMeasurements, attributeFilters));
         }
 
         public Task<IEnumerable<Measurement>> GetMeasurementsAsync(Measurement referenceMeasurement, Guid partUuid, Guid characteristicUuid, SearchDirection searchDirection,
             TimeSpan searchInterval, AttributeFilterConditions? attributeFilters, CancellationToken cancellationToken = default)
         {
-            return Task.FromResult(GetMeasurements(referenceMeasurement, partUuid, characteristicUuid, searchDirection, searchInterval));
+            return Task.FromResult(GetMeasurements(referenceMeasurement, partUuid, characteristicUuid, searchDirection, searchInterval, attributeFilters));
         }
 
         /// <summary>
@@ -142,10 +143,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
         }
 
         /// <summary>
-        /// Matches need the same part, a value for the characteristic, and a date strictly before
+        /// Matches need the same part, a value for the characteristic, attributes meeting the filter (if any), and a date strictly before
         /// or after the reference. Equal timestamps are never returned here.
         /// </summary>
-        IEnumerable<Measurement> GetMeasurements(Measurement referenceMeasurement, Guid partUuid, Guid characteristicUuid, SearchDirection searchDirection, int numberOfMeasurements)
+        IEnumerable<Measurement> GetMeasurements(Measurement referenceMeasurement, Guid partUuid, Guid characteristicUuid, SearchDirection searchDirection, int numberOfMeasurements, AttributeFilterConditions? attributeFilters)
         {
             var referenceDateTime = referenceMeasurement.MeasuredDate();
 
@@ -155,13 +156,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
                     // Newest first, so Take keeps the n closest earlier measurements. Zero or a
                     // negative count yields nothing.
                     return _Measurements.Values
-                        .Where(m => m.PartUuid == partUuid && m.MeasuredDate() < referenceDateTime && m.Values.Any(v => v.CharacteristicUuid == characteristicUuid))
+                        .Where(m => m.PartUuid == partUuid && m.MeasuredDate() < referenceDateTime && m.Values.Any(v => v.CharacteristicUuid == characteristicUuid) && (attributeFilters == null || attributeFilters.IsMatch(m.Attributes)))
                         .OrderByDescending(m => m.MeasuredDate())
                         .Take(numberOfMeasurements);
                 case SearchDirection.After:
                     // Oldest first, so Take keeps the n closest later measurements.
                     return _Measurements.Values
-                        .Where(m => m.PartUuid == partUuid && m.MeasuredDate() > referenceDateTime && m.Values.Any(v => v.CharacteristicUuid == characteristicUuid))
+                        .Where(m => m.PartUuid == partUuid && m.MeasuredDate() > referenceDateTime && m.Values.Any(v => v.CharacteristicUuid == characteristicUuid) && (attributeFilters == null || attributeFilters.IsMatch(m.Attributes)))
                         .OrderBy(m => m.MeasuredDate())
                         .Take(numberOfMeasurements);
                 default:
@@ -175,7 +176,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
         /// reference at 10:00 and one hour Before, the window is 09:00 to 10:00, so a measurement
         /// at exactly 10:00 matches.
         /// </summary>
-        IEnumerable<Measurement> GetMeasurements(Measurement referenceMeasurement, Guid partUuid, Guid characteristicUuid, SearchDirection searchDirection, TimeSpan searchInterval)
+        IEnumerable<Measurement> GetMeasurements(Measurement referenceMeasurement, Guid partUuid, Guid characteristicUuid, SearchDirection searchDirection, TimeSpan searchInterval, AttributeFilterConditions? attributeFilters)
         {
             var referenceDateTime = referenceMeasurement.MeasuredDate();
             // The window always has the reference date as one end.
@@ -183,7 +184,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
             var maxDate = searchDirection == SearchDirection.After ? referenceDateTime + searchInterval : referenceDateTime;
 
             return _Measurements.Values
-                .Where(m => m.PartUuid == partUuid && m.MeasuredDate() <= maxDate && m.MeasuredDate() >= minDate && m.Values.Any(v => v.CharacteristicUuid == characteristicUuid));
+                .Where(m => m.PartUuid == partUuid && m.MeasuredDate() <= maxDate && m.MeasuredDate() >= minDate && m.Values.Any(v => v.CharacteristicUuid == characteristicUuid) && (attributeFilters == null || attributeFilters.IsMatch(m.Attributes)));
         }
     }
 }

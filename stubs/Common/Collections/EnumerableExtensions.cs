@@ -10,5 +10,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 		{
 			return !source.Any();
 		}
+
+		/// <summary>The items that are not null.</summary>
+		public static IEnumerable<T> FilterNull<T>( this IEnumerable<T> source ) where T : class
+		{
+			return source.Where( item => item != null );
+		}
 	}
 }

@@ -452,7 +452,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.C
 			return this.SetItem(item);
 		}
 
-		(IInspectionPlanItemCollection Tree, HashSet<InspectionPlanItem> Removed)
+		(IInspectionPlanItemCollection Collection, HashSet<InspectionPlanItem> ModifiedItems)
 			IInspectionPlanItemCollection.SetItemAndReportModified(InspectionPlanItem item)
 		{
 			// The tuple is rebuilt so the concrete collection converts to the interface type
@@ -466,7 +466,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.C
 			return this.SetItemRange(items);
 		}
 
-		(IInspectionPlanItemCollection Tree, HashSet<InspectionPlanItem> Removed)
+		(IInspectionPlanItemCollection Collection, HashSet<InspectionPlanItem> ModifiedItems)
 			IInspectionPlanItemCollection.SetItemRangeAndReportModified(IEnumerable<InspectionPlanItem> items)
 		{
 			var result = this.SetItemRangeAndReportModified(items);
@@ -494,14 +494,14 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.C
 			return this.RemoveRange(items);
 		}
 
-		(IInspectionPlanItemCollection Tree, HashSet<InspectionPlanItem> Removed)
+		(IInspectionPlanItemCollection Collection, HashSet<InspectionPlanItem> RemovedItems)
 			IInspectionPlanItemCollection.RemoveTreeAndReportRemoved(PathInformation path)
 		{
 			var result = this.RemoveTreeAndReportRemoved(path);
 			return (result.Tree, result.Removed);
 		}
 
-		(IInspectionPlanItemCollection Tree, HashSet<InspectionPlanItem> Removed)
+		(IInspectionPlanItemCollection Collection, HashSet<InspectionPlanItem> RemovedItems)
 			IInspectionPlanItemCollection.RemoveTreeRangeAndReportRemoved(IEnumerable<PathInformation> paths)
 		{
 			var result = this.RemoveTreeRangeAndReportRemoved(paths);
