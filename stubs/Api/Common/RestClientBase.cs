@@ -51,23 +51,27 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Client
 		/// </summary>
 		protected async Task<DataServer> RequestAsync( CancellationToken cancellationToken )
 		{
+			return ( await RequestAsUserAsync( cancellationToken ) ).Server;
+		}
+
+		/// <summary>As <see cref="RequestAsync"/>, also naming the user logged in; empty where security is off.</summary>
+		protected async Task<(DataServer Server, string User)> RequestAsUserAsync( CancellationToken cancellationToken )
+		{
 			ObjectDisposedException.ThrowIf( _Disposed, this );
 			cancellationToken.ThrowIfCancellationRequested();
 
 			var server = DataServer.Connect( ServerUri );
-			if( server.SecurityEnabled )
-				await LoginAsync( server );
-			return server;
+			return ( server, server.SecurityEnabled ? await LoginAsync( server ) : string.Empty );
 		}
 
-		private async Task LoginAsync( DataServer server )
+		private async Task<string> LoginAsync( DataServer server )
 		{
 			var mode = _AuthenticationContainer.Mode;
 			if( mode == AuthenticationMode.Windows )
 			{
 				if( !server.AcceptsAccount( Environment.UserName ) )
 					throw new AuthenticationException( $"The server at '{ServerUri}' rejected the account '{Environment.UserName}'." );
-				return;
+				return Environment.UserName;
 			}
 
 			if( _LoginRequestHandler == null )
@@ -78,7 +82,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Client
 				var credential = await RequestCredentialAsync( mode )
 					?? throw new LoginCanceledException( $"The login at '{ServiceLocation}' was cancelled." );
 				if( server.Accepts( credential ) )
-					return;
+					return credential.DisplayId;
 
 				// A rejected credential must not be offered again.
 				_LoginRequestHandler.InvalidateCache( ServiceLocation );
