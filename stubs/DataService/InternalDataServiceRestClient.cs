@@ -8,12 +8,12 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace DataService.Rest
 {
-	public interface IInternalDataServiceRestClient
+	public partial interface IInternalDataServiceRestClient
 	{
 		Task<ServiceInformation> GetServiceInformation( CancellationToken cancellationToken = default );
 	}
 
-	public class InternalDataServiceRestClient : RestClientBase, IInternalDataServiceRestClient
+	public partial class InternalDataServiceRestClient : RestClientBase, IInternalDataServiceRestClient
 	{
 		public InternalDataServiceRestClient( Uri serverUri, ILoginRequestHandler loginRequestHandler, AuthenticationContainer authenticationContainer )
 			: base( serverUri, "DataServiceRest", loginRequestHandler, authenticationContainer )

@@ -36,12 +36,12 @@ namespace RawDataService.Rest
 		}
 	}
 
-	public interface IInternalRawDataServiceRestClient
+	public partial interface IInternalRawDataServiceRestClient
 	{
 		Task<RawDataInformation[]> ListRawData( IEnumerable<Guid> partUuids, FilterCondition filter, CancellationToken cancellationToken = default );
 	}
 
-	public class InternalRawDataServiceRestClient : RestClientBase, IInternalRawDataServiceRestClient
+	public partial class InternalRawDataServiceRestClient : RestClientBase, IInternalRawDataServiceRestClient
 	{
 		public InternalRawDataServiceRestClient( Uri serverUri, ILoginRequestHandler loginRequestHandler, AuthenticationContainer authenticationContainer )
 			: base( serverUri, "RawDataServiceRest", loginRequestHandler, authenticationContainer )

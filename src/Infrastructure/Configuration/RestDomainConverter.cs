@@ -37,7 +37,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Configuration
 			return new RangeDefinition(wellKnownLimitKey, order, proportionOfToleranceRange, customName);
 		}
 
-		public static ToleranceLimits ToRestToleranceLimits(RangeDefinition rangeDefinition)
+		public static ToleranceLimits ToRestToleranceLimits(this RangeDefinition rangeDefinition)
 		{
 			if (rangeDefinition == null)
 				return null;
@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Configuration
 			}.ToImmutable();
 		}
 
-		public static ToleranceLimitsConfiguration ToRestToleranceLimitsConfiguration(LimitsConfiguration limitsConfiguration)
+		public static ToleranceLimitsConfiguration ToRestToleranceLimitsConfiguration(this LimitsConfiguration limitsConfiguration)
 		{
 			if (limitsConfiguration == null)
 				return null;

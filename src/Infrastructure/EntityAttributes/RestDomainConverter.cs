@@ -8,6 +8,8 @@ using DomainEntityAttribute = Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Co
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.EntityAttributes
 {
+	using Configuration = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Configuration;
+
 	/// <summary>
 	/// Converts entity attributes between the web service format and the domain model; every method
 	/// returns null rather than throwing on null input.
@@ -115,7 +117,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.EntityAttribu
 			}
 		}
 
-		public static EntityAttributeCollection ToDomainAttributeCollection( IEnumerable<Attribute> attributes,
+		public static EntityAttributeCollection ToDomainAttributeCollection( this IEnumerable<Attribute> attributes,
 																			 Configuration configuration )
 		{
 			if( attributes == null )
@@ -129,7 +131,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.EntityAttribu
 			return EntityAttributeCollection.Empty.InsertRange( attributes.Select( attr => ToDomainAttribute( attr, configuration ) ) );
 		}
 
-		public static IEnumerable<Attribute> ToRestAttributes( EntityAttributeCollection attributes )
+		public static IEnumerable<Attribute> ToRestAttributes( this EntityAttributeCollection attributes )
 		{
 			// Lazy: each attribute is converted when the result is enumerated, not on this call.
 			return attributes?.Select( ToRestAttribute );

@@ -8,6 +8,8 @@ using EntityAttributes = Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructur
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPlan
 {
+    using Configuration = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Configuration;
+
     public static class InspectionPlanBaseExtensions
     {
         #region Methods

@@ -12,6 +12,8 @@ using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.InspectionPlan.Reposi
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPlan
 {
+	using Configuration = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Configuration;
+
 	/// <summary>
 	/// Repository to access aggregate root <see cref="InspectionPlanItem"/>.
 	/// </summary>

@@ -6,6 +6,10 @@ namespace Common
 	{
 		Min,
 		Max,
-		Avg
+		Avg,
+		Tolerance,
+		Warning,
+		Control,
+		Scrap
 	}
 }

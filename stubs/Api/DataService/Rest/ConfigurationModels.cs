@@ -11,7 +11,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		Text,
 		Integer,
 		Float,
-		Datetime
+		Datetime,
+		// Further spellings of the same four types, one value each.
+		String = Text,
+		AlphaNumeric = Text,
+		Double = Float,
+		Date = Datetime,
+		DateTime = Datetime
 	}
 
 	public enum Operation
@@ -35,6 +41,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 		public ushort Key { get; }
 		public object RawValue { get; }
+
+		/// <summary>
+		/// The value read as <paramref name="type"/> (text in invariant culture; dates as UTC);
+		/// null when it is missing or cannot be read as that type.
+		/// </summary>
+		public object GetRawValue( Type type )
+		{
+			return AttributeValueReader.Read( RawValue, type );
+		}
 	}
 
 	public abstract class AbstractAttributeDefinition

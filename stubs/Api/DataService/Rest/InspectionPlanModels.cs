@@ -19,7 +19,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		Characteristic,
 		Measurement,
 		Value,
-		Catalog
+		Catalog,
+		// The measurements of a part, as orders name them: one value with Measurement.
+		Partitions = Measurement
 	}
 
 	/// <summary>

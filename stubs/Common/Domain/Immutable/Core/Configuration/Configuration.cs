@@ -10,7 +10,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration
 {
-	public sealed class LimitsConfiguration
+	public sealed partial class LimitsConfiguration
 	{
 	}
 
@@ -27,7 +27,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration
 		Datetime,
 		DateTime = Datetime,
 		Catalog,
-		CatalogEntry = Catalog
+		CatalogEntry = Catalog,
+		AlphaNumeric = Text
 	}
 
 	/// <summary>
@@ -91,7 +92,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration
 	/// <summary>
 	/// The attribute definitions of every entity kind and the catalogs they refer to.
 	/// </summary>
-	public sealed class AttributesConfiguration
+	public sealed partial class AttributesConfiguration
 	{
 		public AttributesConfiguration( IEnumerable<AttributeDefinition> attributeDefinitions, IEnumerable<Catalog> catalogDefinitions )
 		{

@@ -21,7 +21,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes
 	/// One typed attribute value. The key constants are the well-known attribute keys; 4 (measurement
 	/// time) and 2101 (nominal value) are fixed by the callers, the others follow the same numbering.
 	/// </summary>
-	public sealed class EntityAttribute : IEquatable<EntityAttribute>
+	public sealed partial class EntityAttribute : IEquatable<EntityAttribute>
 	{
 		public const ushort MeasurementTimeAttrKey = 4;
 		public const ushort MeasurementInspectorNameAttrKey = 8;
@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes
 	/// <summary>
 	/// Immutable set of attributes, at most one per key; inserting a key again replaces its attribute.
 	/// </summary>
-	public sealed class EntityAttributeCollection : IEnumerable<EntityAttribute>, IEquatable<EntityAttributeCollection>
+	public sealed partial class EntityAttributeCollection : IEnumerable<EntityAttribute>, IEquatable<EntityAttributeCollection>
 	{
 		readonly ImmutableSortedDictionary<ushort, EntityAttribute> _Attributes;
 
