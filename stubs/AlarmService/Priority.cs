@@ -2,16 +2,15 @@
 namespace AlarmService
 {
 	/// <summary>
-	/// Four priorities, numbered 0 to 3 as the callers cast them. A1 is a second name for High and
-	/// Info a second name for Low.
+	/// The first four values are numbered 0 to 3, as SampleNotificationRepository casts them.
 	/// </summary>
 	public enum Priority
 	{
-		High,
-		A1 = High,
-		Acknowledge,
-		Medium,
+		Info,
 		Low,
-		Info = Low
+		Medium,
+		High,
+		Acknowledge,
+		A1
 	}
 }
