@@ -42,5 +42,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 			var valueComparer = EqualityComparer<TValue>.Default;
 			return source.All( pair => other.TryGetValue( pair.Key, out var value ) && valueComparer.Equals( pair.Value, value ) );
 		}
+
+		/// <summary>
+		/// A hash code of the items that does not depend on their order (null items count as 0).
+		/// </summary>
+		public static int CalculateOrderIndependentEnumerableHashCode<T>( this IEnumerable<T> source )
+		{
+			var comparer = EqualityComparer<T>.Default;
+			return source.Aggregate( 0, ( hash, item ) => unchecked( hash + ( item == null ? 0 : comparer.GetHashCode( item ) ) ) );
+		}
 	}
 }

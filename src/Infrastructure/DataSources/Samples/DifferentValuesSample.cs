@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Entities;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications;
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.User;
-using Zenlelio.WELVIREL.PiWeb.Common.ValueTypes;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Common.Graphic.Services.NotificationService;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples
 {
@@ -141,8 +137,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				Properties = notificationProperties.ToImmutableList()
 			}.ToNotification();
 
-			builder.InspectionPlanItems.AddRange( parts );
-			builder.InspectionPlanItems.AddRange( characteristics );
+			builder.InspectionPlanItems.AddRange( parts.Except( builder.InspectionPlanItems ).ToList() );
+			builder.InspectionPlanItems.AddRange( characteristics.Except( builder.InspectionPlanItems ).ToList() );
 			builder.Measurements.AddRange( measurements );
 			builder.Notifications.Add( notification );
 		}

@@ -1,5 +1,3 @@
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Entities;
-
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples
 {
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
 using Common;
-using Common.DateTime;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.InspectionPlan;
@@ -67,7 +66,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			// The values written here are the ones the alert points to: minMax is taken right
 			// after this call, before the two later fills, so only these measurements end up in
 			// MeasurementUuids and in the count shown in the message.
-			SampleDataFactory.FillMeasurements( measurements, timestamp, 4, 4.1, 4, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
+			SampleDataFactory.FillMeasurements( measurements, timestamp, new[] { 4, 4.1, 4 }, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 			var minMax = measurements.Select( m => m.Uuid ).ToList();
 			// The end of the alert period is the creation time of the last flagged measurement;
 			// the next fill starts from this time and the alert is created one hour after it.
@@ -75,10 +74,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 
 			// Background history placed 21 hours before the flagged values, so the chart shows
 			// ordinary values leading up to them; these are never listed in the alert.
-			SampleDataFactory.FillMeasurements( measurements, timestamp.AddHours( -21 ), 4.9, 4.6, 4.4, 4.5, 4.1, 4.1, 4.25, 4.1, 4.3, 4.7, 4.6, 4.6, 4.5, 4.28, 4.4, 4.8, 4.9, 4.25, 4.5, 4.6, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
+			SampleDataFactory.FillMeasurements( measurements, timestamp.AddHours( -21 ), new[] { 4.9, 4.6, 4.4, 4.5, 4.1, 4.1, 4.25, 4.1, 4.3, 4.7, 4.6, 4.6, 4.5, 4.28, 4.4, 4.8, 4.9, 4.25, 4.5, 4.6 }, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 			// Values after the flagged period, starting at its end; they are also kept out of the
 			// alert.
-			SampleDataFactory.FillMeasurements( measurements, date, 4.9, 4.6, 4.28, 4.31, 4.5, 4.7, 4.6, 4.6, 5.5, 4.81, 4.4, 4.8, 4.9, 4.3, 4.25, 4.5, 4.6, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
+			SampleDataFactory.FillMeasurements( measurements, date, new[] { 4.9, 4.6, 4.28, 4.31, 4.5, 4.7, 4.6, 4.6, 5.5, 4.81, 4.4, 4.8, 4.9, 4.3, 4.25, 4.5, 4.6 }, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 
 			var properties = new List<NotificationProperty>
 			{
@@ -132,20 +131,20 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			var timestamp = DateTimeOffset.UtcNow.AddDays( -3 );
 			// The flagged values for this alert; minMaxUuids right below takes only these, so the
 			// message count and MeasurementUuids cover these four values.
-			SampleDataFactory.FillMeasurements( measurements, timestamp, 2.3, 2.5, 2.4, 2.3, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
+			SampleDataFactory.FillMeasurements( measurements, timestamp, new[] { 2.3, 2.5, 2.4, 2.3 }, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 			var minMaxUuids = measurements.Select( m => m.Uuid ).ToList();
 			var date = measurements[measurements.Count - 1].Created;
 
 			// History 19 hours before the flagged values, rising towards them; it is not part of
 			// the alert.
 			SampleDataFactory.FillMeasurements( measurements, timestamp.AddHours( -19 ),
-				-1.3, -1.5, -1.1, -1.1, -1.25,
-				-0.9, -0.3, -0.1, 0.2, 0.6, 0.5, 0.28, 0.4, 0.6, 0.7, 1.25, 1.8, 2, 2.1,
+				new[] { -1.3, -1.5, -1.1, -1.1, -1.25,
+				-0.9, -0.3, -0.1, 0.2, 0.6, 0.5, 0.28, 0.4, 0.6, 0.7, 1.25, 1.8, 2, 2.1 },
 				part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 
 			SampleDataFactory.FillMeasurements( measurements, date,
-				2.1, 1.8, 1.6, 1.28, 1.31, 1.5, 1.7, 1.6, 1.6, 1.5, 0.81,
-				0.4, 0.8, 0.9, 0.3, 0.25, 0.5, 0.6,
+				new[] { 2.1, 1.8, 1.6, 1.28, 1.31, 1.5, 1.7, 1.6, 1.6, 1.5, 0.81,
+				0.4, 0.8, 0.9, 0.3, 0.25, 0.5, 0.6 },
 				part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 
 			var properties = new List<NotificationProperty>
@@ -214,13 +213,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 
 			// The only flagged value for this single-measurement alert; minMaxUuids is read before
 			// the history is added, so it holds exactly this one measurement.
-			SampleDataFactory.FillMeasurements( measurements, date, 1.8, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
+			SampleDataFactory.FillMeasurements( measurements, date, new[] { 1.8 }, part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 			var minMaxUuids = measurements.Select( m => m.Uuid ).ToList();
 
 			// History 17 hours before the flagged value, shown for context and never linked to the
 			// alert.
 			SampleDataFactory.FillMeasurements( measurements, date.AddHours( -17 ),
-				0.9, 1, 1.2, 1.4, 1.55, 1.5, 1.55, 1.4, 1.5, 1.1, 0.9, 0.8, 0.9, 1, 1.1, 1.3, 1.5,
+				new[] { 0.9, 1, 1.2, 1.4, 1.55, 1.5, 1.55, 1.4, 1.5, 1.1, 0.9, 0.8, 0.9, 1, 1.1, 1.3, 1.5 },
 				part.Uuid, characteristicA.Uuid, characteristicB.Uuid );
 
 			var properties = new List<NotificationProperty>

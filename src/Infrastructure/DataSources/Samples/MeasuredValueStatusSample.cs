@@ -7,7 +7,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AttributeFilter;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications;
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.PatternRecognition;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefinitions;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples

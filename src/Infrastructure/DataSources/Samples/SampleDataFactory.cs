@@ -8,6 +8,8 @@ using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
+using AttributeDefinition = Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration.AttributeDefinition;
+using Catalog = Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration.Catalog;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples
 {
@@ -77,7 +79,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
         }
 
         public static IEnumerable<Measurement> CreateMeasurementsBefore([NotNull] Measurement baseMeasurement, int count,
-            [NotNull] [ItemNotNull] InspectionPlanItem[] characteristics)
+            [NotNull] [ItemNotNull] params InspectionPlanItem[] characteristics)
         {
             var result = new List<Measurement>();
             for (var i = 0; i < count; i++)
@@ -92,7 +94,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
             return result;
         }
         public static IEnumerable<Measurement> CreateMeasurementsAfter([NotNull] Measurement baseMeasurement, int count,
-    [NotNull][ItemNotNull] InspectionPlanItem[] characteristics)
+    [NotNull][ItemNotNull] params InspectionPlanItem[] characteristics)
         {
             var result = new List<Measurement>();
             for (var i = 0; i < count; i++)
@@ -108,7 +110,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
         }
 
         public static MeasurementBuilder CreateMeasurementBuilder(Guid partUuid, DateTimeOffset measurementTime,
-            [NotNull] [ItemNotNull] IEnumerable<MeasuredValue> values)
+            [NotNull] [ItemNotNull] params IEnumerable<MeasuredValue> values)
         {
             // Creation time and measurement time are set to the same value, so ordering by either
             // gives the same sequence.
@@ -146,9 +148,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
         }
 
         public static InspectionPlanItem CreateCharacteristic([NotNull] InspectionPlanItem part, string name,
-            double? lowerLimit, double? upperLimit)
+            double? lowerTol, double? upperTol)
         {
-            return CreateCharacteristic(part, name, null, lowerLimit, upperLimit);
+            return CreateCharacteristic(part, name, null, lowerTol, upperTol);
         }
 
         /// <summary>

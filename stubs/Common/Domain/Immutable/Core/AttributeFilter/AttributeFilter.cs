@@ -7,6 +7,7 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefinitions.Properties;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 using SpecialOperation = global::DataService.Rest.SpecialOperation;
 
@@ -48,15 +49,22 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AttributeFilter
 	}
 
 	/// <summary>
-	/// Immutable list of conditions that must all hold.
+	/// Immutable list of conditions that must all hold. As a property value it is the value
+	/// container of type AttributeFilters holding the conditions.
 	/// </summary>
-	public sealed class AttributeFilterConditions : IEnumerable<AttributeFilterCondition>, IEquatable<AttributeFilterConditions>
+	public sealed class AttributeFilterConditions : ValueContainer, IEnumerable<AttributeFilterCondition>, IEquatable<AttributeFilterConditions>
 	{
 		readonly ImmutableList<AttributeFilterCondition> _Conditions;
 
 		public AttributeFilterConditions( IEnumerable<AttributeFilterCondition> conditions )
+			: this( ( conditions ?? throw new ArgumentNullException( nameof( conditions ) ) ).ToImmutableList() )
 		{
-			_Conditions = ( conditions ?? throw new ArgumentNullException( nameof( conditions ) ) ).ToImmutableList();
+		}
+
+		AttributeFilterConditions( ImmutableList<AttributeFilterCondition> conditions )
+			: base( ValueContainer.ValueType.AttributeFilters, conditions )
+		{
+			_Conditions = conditions;
 		}
 
 		public static AttributeFilterConditions Empty { get; } = new AttributeFilterConditions( Enumerable.Empty<AttributeFilterCondition>() );

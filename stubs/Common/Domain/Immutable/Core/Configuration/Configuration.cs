@@ -101,6 +101,17 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Configuration
 
 		public IImmutableList<AttributeDefinition> AttributeDefinitions { get; }
 		public IImmutableList<Catalog> CatalogDefinitions { get; }
+
+		/// <summary>Equal when both hold equal definitions and catalogs in the same order.</summary>
+		public static IEqualityComparer<AttributesConfiguration> EqualityComparer { get; } = new ContentComparer();
+
+		sealed class ContentComparer : IEqualityComparer<AttributesConfiguration>
+		{
+			public bool Equals( AttributesConfiguration x, AttributesConfiguration y ) =>
+				ReferenceEquals( x, y ) || x != null && y != null && x.AttributeDefinitions.SequenceEqual( y.AttributeDefinitions ) && x.CatalogDefinitions.SequenceEqual( y.CatalogDefinitions );
+
+			public int GetHashCode( AttributesConfiguration obj ) => obj == null ? 0 : HashCode.Combine( obj.AttributeDefinitions.Count, obj.CatalogDefinitions.Count );
+		}
 	}
 
 	public interface IConfigurationRepository : IDisposable

@@ -61,6 +61,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications.Com
 
 			return HashCode.Combine( obj.Uuid, obj.Created, obj.ReadState, obj.MarkState, obj.Subject );
 		}
+
+		public static readonly NotificationComparer Default = Instance;
 	}
 
 	/// <summary>
