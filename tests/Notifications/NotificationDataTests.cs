@@ -15,7 +15,6 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Data.S
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications.Data;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements;
 
@@ -160,7 +159,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 				Assert.Equal( name, dataSet.Name );
 				Assert.Equal( dataSet.InspectionPlanItems.Count, dataSet.InspectionPlanItems.Select( i => i.Uuid ).Distinct().Count() );
 				new SampleInspectionPlanRepository( dataSet.InspectionPlanItems, dataSet.AttributesConfiguration ).Dispose();
-				new SampleMeasurementRepository( dataSet.Measurements ).Dispose();
+				new Infrastructure.Measurements.SampleMeasurementRepository( dataSet.Measurements ).Dispose();
 			}
 
 			Assert.Throws<InvalidOperationException>( () => SampleHosts.Samples.GetSampleDataSet( "Unknown" ) );

@@ -113,7 +113,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 				             PartUuids = partUuids.ToArray(),
 				             SearchCondition = searchCondition,
 				             CharacteristicsUuidList = characteristicUuids?.ToArray(),
-				             LimitResult = numberOfMeasurements + 1,
+				             LimitResult = numberOfMeasurements,
 				             OrderBy = new[] { new Order(MeasuredDateAttributeKey, searchDirection == SearchDirection.Forward ? OrderDirection.Ascending : OrderDirection.Descending, Entity.Partitions) }
 			             };
 
