@@ -3,7 +3,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Zenlelio.WELVIREL.PiWeb.AlarmService;
+using AlarmService;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRules;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRules

@@ -83,7 +83,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefiniti
 
 	public interface IAlarmRuleDefinitionRepository : IDisposable
 	{
-		Task<AlarmRuleDefinition> GetAlarmRuleDefinitionAsync( Guid uuid );
 		Task<AlarmRuleDefinitionBinary> GetAlarmRuleDefinitionBinaryAsync( Guid uuid );
 		Task<IImmutableList<AlarmRuleDefinition>> GetAlarmRuleDefinitionsAsync();
 		Task AddAlarmRuleDefinitionBinaryAsync( AlarmRuleDefinitionBinary binary );
