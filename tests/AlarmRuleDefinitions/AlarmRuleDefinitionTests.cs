@@ -11,7 +11,8 @@ using Zenlelio.WELVIREL.PiWeb.Extensions.AlarmRuleDefinitionPackaging.Core;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinitions.Service;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinitions.ServiceHost;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefinitions;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 {
@@ -34,12 +35,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 
 		private static string States( IAlarmRuleDefinitionService service ) =>
 			string.Join( ",", service.Entries.Select( e => $"{e.Rule.Name}:{e.State}" ).OrderBy( s => s ) );
-
-		private sealed class SampleFactory : IAlarmRuleDefinitionServiceFactory
-		{
-			public IAlarmRuleDefinitionService CreateAlarmRuleDefinitionService( IDataSourceSession sourceSession ) =>
-				new AlarmRuleDefinitionService( new SampleAlarmRuleDefinitionRepository( new[] { D2 } ) );
-		}
 
 		[Fact]
 		public async Task ReadsTheSampleDefinitions()
@@ -121,11 +116,12 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 		public async Task HostAsksForAlarmsAndSwapsItsService()
 		{
 			var (oldService, _) = await ReadServiceAsync();
-			var host = new AlarmRuleDefinitionServiceHost( new SampleFactory(), new EmptyDataSourceSession(), oldService );
+			var host = new AlarmRuleDefinitionServiceHost( new AlarmRuleDefinitionServiceFactory(), new EmptyDataSourceSession(), oldService );
+			var newSession = new SampleDataSourceSession( new SampleDataSource( new SampleDataSetBuilder { AlarmRuleDefinitions = { D2 } }.ToImmutable() ) );
 			Assert.Equal( "Alarm rule definitions", host.DisplayString );
-			Assert.True( await host.CanAcceptDataSource( new AlarmsOnlySession(), CancellationToken.None ) );
+			Assert.True( await host.CanAcceptDataSource( newSession, CancellationToken.None ) );
 
-			using( var handle = await host.BeginReplaceDataSource( new AlarmsOnlySession(), CancellationToken.None ) )
+			using( var handle = await host.BeginReplaceDataSource( newSession, CancellationToken.None ) )
 				handle.CompleteOperation();
 			await host.Service.ReadAsync();
 			Assert.Equal( "d2:Unchanged", States( host.Service ) );

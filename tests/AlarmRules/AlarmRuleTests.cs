@@ -12,22 +12,11 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Service;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.ServiceHost;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.LocalModificationsManagers;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRules;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 {
-	/// <summary>
-	/// Session that offers only the alarm feature, to see which feature a host asks for.
-	/// </summary>
-	internal sealed class AlarmsOnlySession : IDataSourceSession
-	{
-		public IDataSource DataSource => null;
-		public Task Test( CancellationToken cancellationToken ) => Task.CompletedTask;
-		public void Reset() { }
-		public Task<string> GetUserInformationDisplayTextAsync( CancellationToken cancellationToken = default ) => Task.FromResult<string>( null );
-		public Task<DataSourceFeatureState> Test( DataSourceFeature feature, CancellationToken cancellationToken = default ) => Task.FromResult( DataSourceFeatureState.Supported );
-		public Task<bool> HasFeature( DataSourceFeature feature, CancellationToken cancellationToken = default ) => Task.FromResult( feature == DataSourceFeature.Alarms );
-	}
-
 	public class AlarmRuleTests
 	{
 		private static readonly Guid PartA = Guid.NewGuid(), PartB = Guid.NewGuid();
@@ -48,15 +37,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 			return (service, repository);
 		}
 
+		internal static SampleDataSourceSession SampleSession( params AlarmRule[] rules ) =>
+			new SampleDataSourceSession( new SampleDataSource( new SampleDataSetBuilder { AlarmRules = rules.ToList() }.ToImmutable() ) );
+
 		private static string States( IAlarmRuleService service ) =>
 			string.Join( ",", service.Entries.Select( e => $"{e.AlarmRule.Name}:{e.State}" ).OrderBy( s => s ) );
-
-		/// <summary>Factory as the program's would make it for sample sessions: a service over a sample repository.</summary>
-		private sealed class SampleFactory : IAlarmRuleServiceFactory
-		{
-			public IAlarmRuleService CreateAlarmRuleService( IDataSourceSession sourceSession ) =>
-				new AlarmRuleService( new SampleAlarmRuleRepository( new[] { R3 } ) );
-		}
 
 		[Fact]
 		public async Task ReadsAllRulesAndTheRulesOfOnePart()
@@ -115,7 +100,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 		public async Task HostReportsStoresAndDiscardsEdits()
 		{
 			var (service, repository) = await ReadServiceAsync();
-			var host = new AlarmRuleServiceHost( new SampleFactory(), new AlarmsOnlySession(), service );
+			var host = new AlarmRuleServiceHost( new AlarmRuleServiceFactory(), SampleSession( R3 ), service );
 			Assert.Equal( "Alarm rules", host.DisplayString );
 			Assert.Equal( ModificationStates.NoModifications, await host.GetLocalModificationInformationAsync() );
 
@@ -134,8 +119,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 		public async Task HostAsksForAlarmsAndSwapsItsServiceOnDataSourceChange()
 		{
 			var (oldService, _) = await ReadServiceAsync();
-			var host = new AlarmRuleServiceHost( new SampleFactory(), new EmptyDataSourceSession(), oldService );
-			var newSession = new AlarmsOnlySession();
+			var host = new AlarmRuleServiceHost( new AlarmRuleServiceFactory(), new EmptyDataSourceSession(), oldService );
+			var newSession = SampleSession( R3 );
 			Assert.True( await host.CanAcceptDataSource( newSession, CancellationToken.None ) );
 			Assert.False( await host.CanAcceptDataSource( new EmptyDataSourceSession(), CancellationToken.None ) );
 

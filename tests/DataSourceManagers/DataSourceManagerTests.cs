@@ -232,7 +232,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSourceManagers
 			public IDataSource Get() => Sources.LastOrDefault();
 		}
 
-		private sealed class NoLogin : ILoginRequestHandler
+		internal sealed class NoLogin : ILoginRequestHandler
 		{
 			public UsernamePasswordCredential CredentialRequest( Uri uri ) => null;
 			public Task<UsernamePasswordCredential> CredentialRequestAsync( Uri uri ) => Task.FromResult<UsernamePasswordCredential>( null );

@@ -11,6 +11,7 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.Servi
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.ServiceHost;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
@@ -75,7 +76,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 		public async Task PartsServiceReadsPartsChildrenAndTreesAndRaisesChanged()
 		{
 			var session = SampleHosts.Session( Nested );
-			var host = new InspectionPlanPartsServiceHost( SampleHosts.Factory, session, SampleHosts.Factory.CreateInspectionPlanService( session ) );
+			var factory = new InspectionPlanPartsServiceFactory();
+			var host = new InspectionPlanPartsServiceHost( factory, session, factory.CreateInspectionPlanService( session ) );
 			var changes = new List<IImmutableSet<Guid>>();
 			host.Changed += ( s, e ) => changes.Add( e.ChangedItems );
 			var service = host.Service;

@@ -11,6 +11,8 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.LocalModificationsMa
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Inbox;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Service;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.ServiceHost;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications;
 using MarkState = NotificationService.MarkState;
 using Priority = AlarmService.Priority;
@@ -25,14 +27,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 			public Paging( int pageSize ) => PageSize = pageSize;
 			public int PageSize { get; }
 			public int PagingDelay => 0;
-		}
-
-		/// <summary>
-		/// The hosts' factory: every session gets an inbox over a fresh sample repository.
-		/// </summary>
-		private sealed class SampleInboxFactory : IInboxFactory
-		{
-			public INotificationInboxService CreateInbox( IDataSourceSession datasource ) => new NotificationInboxService( new SampleNotificationRepository( 3 ) );
 		}
 
 		private static readonly CancellationToken None = CancellationToken.None;
@@ -144,7 +138,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		public async Task Host_ReportsStoresAndDiscardsTheInboxEdits()
 		{
 			var (service, repository, n) = await ReadSampleAsync( 4 );
-			using var host = new NotificationInboxServiceHost( new SampleInboxFactory(), new EmptyDataSourceSession(), service );
+			using var host = new NotificationInboxServiceHost( new InboxFactory(), new EmptyDataSourceSession(), service );
 			Assert.Equal( "Notification inbox", host.DisplayString );
 			Assert.Equal( ModificationStates.NoModifications, await host.GetLocalModificationInformationAsync() );
 
@@ -239,8 +233,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		public async Task Host_SwapsTheInboxServiceOnCompletion_AndForwardsOnlyTheNewServicesChanges()
 		{
 			var (oldService, _, n) = await ReadSampleAsync( 3 );
-			using var host = new NotificationInboxServiceHost( new SampleInboxFactory(), new EmptyDataSourceSession(), oldService );
-			var newSession = new EmptyDataSourceSession();
+			using var host = new NotificationInboxServiceHost( new InboxFactory(), new EmptyDataSourceSession(), oldService );
+			var newSession = new GeneratorDataSourceSession( new GeneratorDataSource( 3 ) );
 			var changes = 0;
 			var sourceChanges = 0;
 			host.NotificationsChanged += ( s, e ) => Interlocked.Increment( ref changes );
