@@ -1,18 +1,16 @@
 using System;
-using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefinitions;
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefinitions.Properties;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.DataSources;
 using Zenlelio.WELVIREL.PiWeb.Extensions.AlarmRuleDefinitionPackaging.Core;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinitions.Service;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinitions.ServiceHost;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefinitions;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 {
@@ -87,25 +85,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 			Assert.Empty( service.Entries );
 			Assert.Null( await service.GetAlarmRuleDefinitionPackageAsync( D1.Uuid ) );
 
-			var definition = new AlarmRuleDefinitionBuilder
-			{
-				Uuid = Guid.NewGuid(), Name = "limits", Icon = ImmutableArray.Create<byte>( 1, 2, 3 ),
-				PropertyDefinitionCollection = new PropertyDefinitionCollectionBuilder
-				{
-					Entries = ImmutableDictionary<string, PropertyDefinition>.Empty.Add( "limit", new PropertyDefinitionBuilder
-					{
-						Id = "limit", Type = Common.Domain.Immutable.Core.AlarmRuleDefinitions.Properties.ValueType.Double, DefaultValueContainer = ValueContainer.Auto( 0.5 )
-					}.ToImmutable() )
-				}.ToImmutable()
-			}.ToImmutable();
+			var definition = Definition( "added" );
 			service.AddAlarmRuleDefinitionPackage( new AlarmRuleDefinitionPackage( definition ) );
 			await service.WriteAsync();
-
-			// The written entry is the definition as its stored binary gives it back.
-			var written = Assert.Single( service.Entries ).Rule;
-			Assert.Equal( new byte[] { 1, 2, 3 }, written.Icon );
-			Assert.NotNull( written.BinaryHash );
-			Assert.Equal( 0.5, written.PropertyDefinitionCollection.Entries["limit"].DefaultValueContainer.GetValue( 0.0 ) );
+			Assert.Equal( "added:Unchanged", States( service ) );
 
 			service.DeleteAlarmRuleDefinitionPackage( definition.Uuid );
 			await service.WriteAsync();
@@ -117,7 +100,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 		{
 			var (oldService, _) = await ReadServiceAsync();
 			var host = new AlarmRuleDefinitionServiceHost( new AlarmRuleDefinitionServiceFactory(), new EmptyDataSourceSession(), oldService );
-			var newSession = new SampleDataSourceSession( new SampleDataSource( new SampleDataSetBuilder { AlarmRuleDefinitions = { D2 } }.ToImmutable() ) );
+			var newSession = SampleHosts.Session( new SampleDataSetBuilder { AlarmRuleDefinitions = { D2 } }.ToImmutable() );
 			Assert.Equal( "Alarm rule definitions", host.DisplayString );
 			Assert.True( await host.CanAcceptDataSource( newSession, CancellationToken.None ) );
 

@@ -5,7 +5,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefinitions.Properties;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRules;
+using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AttributeFilter;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.DataSources;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Service;
@@ -14,17 +17,21 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.LocalModificationsMa
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRules;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 {
 	public class AlarmRuleTests
 	{
-		private static readonly Guid PartA = Guid.NewGuid(), PartB = Guid.NewGuid();
+		internal static readonly Guid PartA = Guid.NewGuid(), PartB = Guid.NewGuid();
 
-		private static AlarmRule Rule( Guid part, string name, Guid? uuid = null ) => new AlarmRuleBuilder
+		internal static AlarmRule Rule( Guid part, string name, Guid? uuid = null ) => new AlarmRuleBuilder
 		{
-			Uuid = uuid ?? Guid.NewGuid(), Name = name, PartUuid = part, RuleUuid = Guid.NewGuid(),
-			Status = AlarmRuleStatus.Active, Language = CultureInfo.InvariantCulture
+			Uuid = uuid ?? Guid.NewGuid(), Name = name, PartUuid = part, RuleUuid = Guid.NewGuid(), Status = AlarmRuleStatus.Active,
+			Language = CultureInfo.GetCultureInfo( "de-DE" ),
+			PropertyConfiguration = ImmutableDictionary<string, ValueContainer>.Empty
+				.Add( "count", ValueContainer.Auto( 3 ) )
+				.Add( "filter", new AttributeFilterConditions( new[] { new AttributeFilterCondition( 1001, Operation.Equal, "x" ) } ) )
 		}.ToImmutable();
 
 		private static readonly AlarmRule R1 = Rule( PartA, "r1" ), R2 = Rule( PartA, "r2" ), R3 = Rule( PartB, "r3" );
@@ -37,8 +44,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 			return (service, repository);
 		}
 
-		internal static SampleDataSourceSession SampleSession( params AlarmRule[] rules ) =>
-			new SampleDataSourceSession( new SampleDataSource( new SampleDataSetBuilder { AlarmRules = rules.ToList() }.ToImmutable() ) );
+		private static ISampleDataSourceSession SampleSession( params AlarmRule[] rules ) =>
+			SampleHosts.Session( new SampleDataSetBuilder { AlarmRules = rules.ToList() }.ToImmutable() );
 
 		private static string States( IAlarmRuleService service ) =>
 			string.Join( ",", service.Entries.Select( e => $"{e.AlarmRule.Name}:{e.State}" ).OrderBy( s => s ) );

@@ -1,14 +1,9 @@
 using System;
-using System.Collections.Immutable;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using QdbInterfaces;
 using Xunit;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefinitions.Properties;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRules;
-using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AttributeFilter;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Service;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRules;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Sessions;
@@ -16,9 +11,10 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 {
+	using static AlarmRuleTests;
+
 	public class WebServiceAlarmRuleTests : IDisposable
 	{
-		private static readonly Guid PartA = Guid.NewGuid(), PartB = Guid.NewGuid();
 		private readonly ServerFixture _Fixture = new ServerFixture();
 
 		public void Dispose() => _Fixture.Dispose();
@@ -28,15 +24,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 			var session = (IWebServiceDataSourceSession)await _Fixture.Session();
 			return new AlarmRuleService( new WebServiceAlarmRuleRepository( session.AlarmServiceRestClient ) );
 		}
-
-		private static AlarmRule Rule( Guid part, string name, Guid? uuid = null ) => new AlarmRuleBuilder
-		{
-			Uuid = uuid ?? Guid.NewGuid(), Name = name, PartUuid = part, RuleUuid = Guid.NewGuid(), Status = AlarmRuleStatus.Active,
-			Language = CultureInfo.GetCultureInfo( "de-DE" ),
-			PropertyConfiguration = ImmutableDictionary<string, ValueContainer>.Empty
-				.Add( "count", ValueContainer.Auto( 3 ) )
-				.Add( "filter", new AttributeFilterConditions( new[] { new AttributeFilterCondition( 1001, Operation.Equal, "x" ) } ) )
-		}.ToImmutable();
 
 		[Fact]
 		public async Task AlarmRules_AreWrittenToTheServerAndReadBackAllAndForOnePart()

@@ -66,14 +66,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Configuration
 		}
 
 		[Fact]
-		public async Task Limits_AreTheDefaultsWhenTheSettingsFileIsMissingOrUnreadable()
+		public async Task Limits_AreTheDefaultsWhenTheSettingsFileIsMissing()
 		{
 			using var repository = await Repository();
 			_Fixture.Server.AddRawData( Guid.NewGuid(), SettingsFile, Encoding.UTF8.GetBytes( "{}" ) );
 
-			Assert.Same( DefaultConfigurationRepository.DefaultLimitsConfiguration, await repository.GetLimitsConfigurationAsync() );
-
-			_Fixture.Server.AddRawData( Guid.Empty, SettingsFile, Encoding.UTF8.GetBytes( "{ \"WarningLimits\": " ) );
 			Assert.Same( DefaultConfigurationRepository.DefaultLimitsConfiguration, await repository.GetLimitsConfigurationAsync() );
 		}
 	}

@@ -15,6 +15,7 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Configuration.Servic
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.DataSourceManagers;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.DataSourceManagers.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.LocalModificationsManagers;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSourceManagers
 {
@@ -34,7 +35,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSourceManagers
 
 		private DataSourceManager CreateManager( params IReplaceableDataSourceHost[] hosts )
 		{
-			var manager = new DataSourceManager( hosts.Append( _ConfigurationHost ), _RecentlyUsed, new NoLogin() );
+			var manager = new DataSourceManager( hosts.Append( _ConfigurationHost ), _RecentlyUsed, new QueuedLoginHandler() );
 			manager.PreviewDataSourceChange += ( s, e ) => _Log.Add( "preview" );
 			manager.DataSourceChanged += ( s, e ) => _Log.Add( "changed" );
 			return manager;
@@ -98,7 +99,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSourceManagers
 			var oldService = _ConfigurationHost.ConfigurationService;
 			var first = new Host( "first", _Log, oldSession );
 			var failing = new Host( "failing", _Log, oldSession ) { FailsToPrepare = true };
-			var manager = new DataSourceManager( new IReplaceableDataSourceHost[] { _ConfigurationHost, first, failing }, _RecentlyUsed, new NoLogin() );
+			var manager = new DataSourceManager( new IReplaceableDataSourceHost[] { _ConfigurationHost, first, failing }, _RecentlyUsed, new QueuedLoginHandler() );
 
 			var e = await Assert.ThrowsAsync<HostIncompatibleException>( () => manager.ChangeDataSourceAsync( new Source( "new" ), null ) );
 
@@ -225,22 +226,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSourceManagers
 			public IConfigurationService CreateConfigurationService( IDataSourceSession sourceSession ) => new ConfigurationService( new Repository() );
 		}
 
-		private sealed class RecentlyUsed : IRecentlyUsedHandler
+		internal sealed class RecentlyUsed : IRecentlyUsedHandler
 		{
 			public List<IDataSource> Sources { get; } = new List<IDataSource>();
 			public void Add( IDataSource dataSource ) => Sources.Add( dataSource );
 			public IDataSource Get() => Sources.LastOrDefault();
-		}
-
-		internal sealed class NoLogin : ILoginRequestHandler
-		{
-			public UsernamePasswordCredential CredentialRequest( Uri uri ) => null;
-			public Task<UsernamePasswordCredential> CredentialRequestAsync( Uri uri ) => Task.FromResult<UsernamePasswordCredential>( null );
-			public CertificateCredential CertificateRequest( Uri uri, bool preferHardwareCertificate = false ) => null;
-			public Task<CertificateCredential> CertificateRequestAsync( Uri uri, bool preferHardwareCertificate = false ) => Task.FromResult<CertificateCredential>( null );
-			public OAuthTokenCredential OAuthRequest( Uri uri, string refreshToken = null ) => null;
-			public Task<OAuthTokenCredential> OAuthRequestAsync( Uri uri, string refreshToken = null ) => Task.FromResult<OAuthTokenCredential>( null );
-			public void InvalidateCache( Uri uri ) { }
 		}
 
 		#endregion

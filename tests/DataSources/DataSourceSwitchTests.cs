@@ -63,7 +63,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 				new InspectionPlanPartsServiceHost( parts, empty, parts.CreateInspectionPlanService( empty ) ),
 				_Measurements, _Inbox, _AlarmRules, _AlarmRuleDefinitions
 			};
-			_Manager = new DataSourceManager( _Hosts, new RecentlyUsed(), new DataSourceManagerTests.NoLogin() );
+			_Manager = new DataSourceManager( _Hosts, new DataSourceManagerTests.RecentlyUsed(), new QueuedLoginHandler() );
 		}
 
 		[Fact]
@@ -123,12 +123,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 
 			Assert.IsType<ManualQualityDatabase>( model.QualityDatabase );
 			Assert.Null( await factory.CreateAsync( new EmptyDataSourceSession() ) );
-		}
-
-		private sealed class RecentlyUsed : IRecentlyUsedHandler
-		{
-			public void Add( IDataSource dataSource ) { }
-			public IDataSource Get() => null;
 		}
 	}
 }

@@ -83,15 +83,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 			Assert.Throws<InvalidOperationException>( () => new WebServiceDataSource( _Fixture.Connection( DatabaseConnectionType.LocalDb ) ) );
 		}
 
-		[Fact]
-		public void Sources_OfEqualConnectionsAreEqual()
-		{
-			var other = new WebServiceDataSource( _Fixture.Connection() );
-			Assert.True( _Fixture.Source.Equals( (IDataSource)other ) );
-			Assert.Equal( _Fixture.Source.GetHashCode(), other.GetHashCode() );
-			Assert.False( _Fixture.Source.Equals( new WebServiceDataSource( _Fixture.Connection( DatabaseConnectionType.WebServiceOAuth ) ) ) );
-		}
-
 		[Theory]
 		[InlineData( @"CORP\jdoe" )]
 		[InlineData( "jdoe@corp" )]

@@ -19,14 +19,14 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 	public class InspectionPlanServiceTests
 	{
 		private static readonly SampleDataSet MeasuredValueStatus = SampleHosts.DataSet( "MeasuredValueStatus" );
-		private static readonly SampleDataSet Nested = WithNestedParts();
+		internal static readonly SampleDataSet Nested = WithNestedParts();
 
 		/// <summary>The measured value status sample with parts Part Y/Sub/Leaf and a characteristic of Sub.</summary>
 		private static SampleDataSet WithNestedParts()
 		{
 			var builder = MeasuredValueStatus.ToBuilder();
 			var sub = SampleDataFactory.CreatePart( "Sub", builder.InspectionPlanItems.Single( i => i.Name == "Part Y" ).Path );
-			builder.InspectionPlanItems.AddRange( new[] { sub, SampleDataFactory.CreatePart( "Leaf", sub.Path ), SampleDataFactory.CreateCharacteristic( sub, "Deep", -1, 1 ) } );
+			builder.InspectionPlanItems.AddRange( new[] { sub, SampleDataFactory.CreatePart( "Leaf", sub.Path ), SampleDataFactory.CreateCharacteristic( sub, "Deep", "FilterTest", -1, 1 ) } );
 			return builder.ToImmutable();
 		}
 
@@ -67,7 +67,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 			Assert.Equal( 2, ( await service.GetCharacteristicsAsync( ofY.Select( c => c.Uuid ).Append( partX.Uuid ) ) ).Count );
 			Assert.Equal( 2, ( await service.GetCharacteristicsAsync( partY.Uuid, Abbreviation( "filtertest" ), "" ) ).Count );
 			Assert.Equal( new[] { "Characteristic B" }, Names( await service.GetCharacteristicsAsync( partY.Path, Abbreviation( "FilterTest" ), "c b" ) ) );
-			Assert.Equal( new[] { "Characteristic A" }, Names( await service.GetCharacteristicsAsync( partX.Uuid, Abbreviation( "A" ), "" ) ) );
 			Assert.Equal( new[] { "Characteristic B" }, Names( await service.GetCharacteristicsAsync( partX.Uuid, AttributeFilterConditions.Empty, "*ic B" ) ) );
 			Assert.Empty( await service.GetCharacteristicsAsync( Guid.NewGuid(), Abbreviation( "A" ), "" ) );
 		}

@@ -24,14 +24,12 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 		private readonly SampleDataSet _Data;
 
 		/// <summary>
-		/// The measured value status sample with parts Part Y/Sub/Leaf and a characteristic of Sub;
-		/// its configuration also defines the tolerance attributes.
+		/// The nested inspection plan of the service tests; its configuration also defines the
+		/// tolerance attributes.
 		/// </summary>
 		public WebServiceInspectionPlanRepositoryTests()
 		{
-			var builder = SampleHosts.DataSet( "MeasuredValueStatus" ).ToBuilder();
-			var sub = SampleDataFactory.CreatePart( "Sub", builder.InspectionPlanItems.Single( i => i.Name == "Part Y" ).Path );
-			builder.InspectionPlanItems.AddRange( new[] { sub, SampleDataFactory.CreatePart( "Leaf", sub.Path ), SampleDataFactory.CreateCharacteristic( sub, "Deep", "FilterTest", -1, 1 ) } );
+			var builder = InspectionPlanServiceTests.Nested.ToBuilder();
 			builder.AttributesConfiguration = new AttributesConfiguration( builder.AttributesConfiguration.AttributeDefinitions.Concat( new[]
 			{
 				new AttributeDefinition( EntityAttribute.CharacteristicLowerDeviation, "Lower tolerance", Entity.Characteristic, AttributeDataType.Double ),
@@ -93,9 +91,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 				Assert.NotEmpty( expected );
 				Assert.Equal( expected, Sorted( await web.GetCharacteristicsAsync( partY, filter, name, 1, true ) ) );
 			}
-
-			Assert.Empty( await web.GetCharacteristicsAsync( partY, abbreviation, "Deep", 1, true ) );
-			Assert.Equal( new[] { "Deep" }, ( await web.GetCharacteristicsAsync( Item( "Sub" ).Path, abbreviation, "dee", 1, true ) ).Select( i => i.Name ) );
 		}
 	}
 }

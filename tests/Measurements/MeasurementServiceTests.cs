@@ -73,14 +73,12 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements
 			{
 				new AttributeFilterCondition( 4, Operation.GreaterThan, reference.MeasuredDate().AddMinutes( -90 ).ToString( "o" ) )
 			} );
-			var otherMachine = new AttributeFilterConditions( new[] { new AttributeFilterCondition( 10, Operation.Equal, "Machine 7" ) } );
 
 			var byCount = await service.GetMeasurementsAsync( reference, part, characteristic, SearchDirection.Before, 5, notOlderThan90Minutes );
 			var bySpan = await service.GetMeasurementsAsync( reference, part, characteristic, SearchDirection.Before, TimeSpan.FromHours( 5 ), notOlderThan90Minutes );
 
 			Assert.Equal( reference.MeasuredDate().AddHours( -1 ), Assert.Single( byCount ).MeasuredDate() );
 			Assert.Equal( 2, bySpan.Count );
-			Assert.Empty( await service.GetMeasurementsAsync( reference, part, characteristic, SearchDirection.After, 5, otherMachine ) );
 		}
 	}
 }

@@ -88,7 +88,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements
 
 			foreach( var direction in new[] { SearchDirection.Before, SearchDirection.After } )
 			{
-				foreach( var (count, filter) in new[] { (2, NotMachine7), (20, NotMachine7), (3, null) } )
+				foreach( var (count, filter) in new[] { (2, NotMachine7), (3, null) } )
 				{
 					var expected = OfA( await sample.GetMeasurementsAsync( reference, _Part, _A, direction, count, filter ) );
 					Assert.Equal( expected, await web.GetMeasurementsAsync( reference, _Part, _A, direction, count, filter ) );

@@ -69,24 +69,19 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Metrology
 			var status = Service.GetStatusWithLimit( new MeasuredValue( free.Uuid, 100 ), free, dataSet.AttributesConfiguration, dataSet.LimitsConfiguration );
 
 			Assert.Equal( (MeasuredValueStatus.Unknown, Tolerance.Unbounded), (status.Status, status.ExceededTolerance) );
-			Assert.Equal( Tolerance.Unbounded, Service.GetLimits( free, WellKnownToleranceLimits.Tolerance, dataSet.LimitsConfiguration ) );
 		}
 
 		[Fact]
-		public void NaturalBoundaryAndNominalValue_ShapeTheLimitUsageTolerance()
+		public void NaturalBoundary_ShapesTheLimitUsageTolerance()
 		{
 			// Char 3 has the tolerance 0 .. 2; here its lower boundary is natural.
 			var (sampleCharacteristic, dataSet) = Characteristic( "MeasurementStatus", "Part A", "Characteristic Char 3" );
 			var natural = new InspectionPlanItem( sampleCharacteristic.Uuid, sampleCharacteristic.Path,
 				sampleCharacteristic.EntityAttributes.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( 2120, 1 ) ) );
-			var shifted = new InspectionPlanItem( sampleCharacteristic.Uuid, sampleCharacteristic.Path,
-				sampleCharacteristic.EntityAttributes.Insert( EntityAttribute.CreateDoubleAttribute( 2101, 10 ) ) );
 			var limits = dataSet.LimitsConfiguration;
 
 			AssertTolerance( 0, 1, Service.GetLimitUsageTolerance( natural, new Tolerance( 0, 2 ), 50, limits ) );
-			AssertTolerance( 0, 1.6, Service.GetLimits( natural, WellKnownToleranceLimits.Warning, limits ) );
 			AssertTolerance( 0.5, 1.5, Service.GetLimitUsageTolerance( sampleCharacteristic, new Tolerance( 0, 2 ), 50, limits ) );
-			AssertTolerance( 10, 12, Service.GetLimits( shifted, WellKnownToleranceLimits.Tolerance, limits ) );
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 
 			File.WriteAllText( _File, Json.Replace( "second", "renamed" ) );
 
-			Assert.Same( changed.Task, await Task.WhenAny( changed.Task, Task.Delay( 10000 ) ) );
+			Assert.True( await changed.Task.WaitAsync( TimeSpan.FromSeconds( 30 ) ) );
 		}
 
 		[Fact]

@@ -169,8 +169,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 			}
 
 			var token = new object();
-			service.RequestCustomIndex( token, new InboxIndex.Criteria( filter, sort, "NO. 1" ) );
-			var index = await WaitForCompleteIndexAsync( service, token );
+			var index = await RequestCompleteIndexAsync( service, token, new InboxIndex.Criteria( filter, sort, "NO. 1" ) );
 
 			// Subjects "no. 1" and "no. 10" to "no. 19"; the even positions are read and marked.
 			var expected = Sorted( service.Inbox.GetNotifications().Where( m =>
@@ -191,16 +190,27 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 			Assert.False( service.Inbox.TryGetIndex( token, out _ ) );
 		}
 
-		private static async Task<InboxIndex> WaitForCompleteIndexAsync( INotificationInboxService service, object token )
+		/// <summary>Requests the index and waits for the worker's NotificationsChanged that finds it complete.</summary>
+		private static async Task<InboxIndex> RequestCompleteIndexAsync( INotificationInboxService service, object token, InboxIndex.Criteria criteria )
 		{
-			for( var i = 0; i < 200; i++ )
+			var complete = new TaskCompletionSource<InboxIndex>( TaskCreationOptions.RunContinuationsAsynchronously );
+			void Check( object sender, EventArgs e )
 			{
 				if( service.Inbox.TryGetIndex( token, out var index ) && index.IsComplete )
-					return index;
-				await Task.Delay( 50 );
+					complete.TrySetResult( index );
 			}
 
-			throw new TimeoutException( "The custom index was not completed." );
+			service.NotificationsChanged += Check;
+			try
+			{
+				service.RequestCustomIndex( token, criteria );
+				Check( null, null );
+				return await complete.Task.WaitAsync( TimeSpan.FromSeconds( 30 ) );
+			}
+			finally
+			{
+				service.NotificationsChanged -= Check;
+			}
 		}
 
 		[Fact]
@@ -212,8 +222,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 
 			await repository.UpdateNotificationsAsync( new[]
 			{
-				n[ 0 ].ToBuilder().With( b => b.MarkState = MarkState.Marked ),
-				n[ 1 ].ToBuilder().With( b => b.ReadState = ReadState.Read )
+				n[ 0 ].With( b => b.MarkState = MarkState.Marked ),
+				n[ 1 ].With( b => b.ReadState = ReadState.Read )
 			}.ToImmutableList() );
 			await repository.DeleteNotificationsAsync( new[] { n[ 2 ].Uuid, n[ 8 ].Uuid } );
 			await service.ReadAsync( None );
@@ -261,10 +271,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		}
 	}
 
-	internal static class BuilderExtensions
+	internal static class NotificationExtensions
 	{
-		public static Notification With( this NotificationBuilder builder, Action<NotificationBuilder> change )
+		public static Notification With( this Notification notification, Action<NotificationBuilder> change )
 		{
+			var builder = notification.ToBuilder();
 			change( builder );
 			return builder.ToNotification();
 		}

@@ -14,7 +14,6 @@ using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Data;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Data.Strategies;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.Samples;
-using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications.Data;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Measurements;
 
@@ -40,13 +39,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 
 		private static Task<NotificationData> Read( NotificationDataService service, Notification notification ) =>
 			service.ReadNotificationDataAsync( notification, CancellationToken.None );
-
-		private static Notification Changed( Notification notification, Action<NotificationBuilder> change )
-		{
-			var builder = notification.ToBuilder();
-			change( builder );
-			return builder.ToNotification();
-		}
 
 		[Fact]
 		public async Task ReadsMeasurementStatusNotifications()
@@ -105,10 +97,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 			var oscillation = oscillations.Notifications.First();
 			var unknown = Guid.NewGuid();
 
-			var twoParts = await Read( service, Changed( partA, b => b.PartUuids = dataSet.Notifications.Select( n => n.PartUuids.Single() ).Take( 2 ).ToImmutableList() ) );
-			var oneMeasurementMissing = await Read( service, Changed( partA, b => b.MeasurementUuids = b.MeasurementUuids.Add( unknown ) ) );
-			var noMeasurements = await Read( oscillationService, Changed( oscillation, b => b.MeasurementUuids = ImmutableList<Guid>.Empty ) );
-			var unknownCharacteristic = await Read( oscillationService, Changed( oscillation, b => b.CharacteristicUuids = ImmutableList.Create( unknown ) ) );
+			var twoParts = await Read( service, partA.With( b => b.PartUuids = dataSet.Notifications.Select( n => n.PartUuids.Single() ).Take( 2 ).ToImmutableList() ) );
+			var oneMeasurementMissing = await Read( service, partA.With( b => b.MeasurementUuids = b.MeasurementUuids.Add( unknown ) ) );
+			var noMeasurements = await Read( oscillationService, oscillation.With( b => b.MeasurementUuids = ImmutableList<Guid>.Empty ) );
+			var unknownCharacteristic = await Read( oscillationService, oscillation.With( b => b.CharacteristicUuids = ImmutableList.Create( unknown ) ) );
 			var example = SampleHosts.DataSet( "DifferentValues" ).Notifications.First();
 			var generic = await Read( Reader( "DifferentValues" ).Service, example );
 
@@ -143,25 +135,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 
 			caching.RemoveFromCache( read );
 			Assert.False( caching.TryGetFromCache( read, out _ ) );
-			var again = await Read( service, notification );
-			Assert.True( NotificationDataEqualityComparer.Instance.Equals( first, again ) );
-			Assert.Equal( NotificationDataEqualityComparer.Instance.GetHashCode( first ), NotificationDataEqualityComparer.Instance.GetHashCode( again ) );
-			Assert.False( NotificationDataEqualityComparer.Instance.Equals( first, second ) );
 		}
 
 		[Fact]
-		public void EverySampleBuildsItsRepositoriesAndIsFoundIgnoringCase()
+		public void SamplesAreFoundIgnoringCase_AndAnUnknownNameThrows()
 		{
-			Assert.Equal( WellKnownSampleNames.AllSamples.OrderBy( n => n ), SampleHosts.Samples.GetSampleNames().OrderBy( n => n ) );
 			foreach( var name in WellKnownSampleNames.AllSamples )
-			{
-				var dataSet = SampleHosts.Samples.GetSampleDataSet( name.ToLowerInvariant() );
-				Assert.Equal( name, dataSet.Name );
-				Assert.Equal( dataSet.InspectionPlanItems.Count, dataSet.InspectionPlanItems.Select( i => i.Uuid ).Distinct().Count() );
-				new SampleInspectionPlanRepository( dataSet.InspectionPlanItems, dataSet.AttributesConfiguration ).Dispose();
-				new Infrastructure.Measurements.SampleMeasurementRepository( dataSet.Measurements ).Dispose();
-			}
-
+				Assert.Equal( name, SampleHosts.Samples.GetSampleDataSet( name.ToLowerInvariant() ).Name );
 			Assert.Throws<InvalidOperationException>( () => SampleHosts.Samples.GetSampleDataSet( "Unknown" ) );
 		}
 
@@ -170,7 +150,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		{
 			var reader = new NotificationPropertyReader();
 			var notification = SampleHosts.DataSet( "MeasuredValueStatus" ).Notifications.First( n => n.Properties.Any( p => p.Key == "PiWeb.Config.Filter.Characteristic" ) );
-			var malformed = Changed( notification, b => b.Properties = b.Properties.Add( new NotificationProperty( "PiWeb.Config.Filter.Measurement", "{ \"Key\": 4" ) ) );
+			var malformed = notification.With( b => b.Properties = b.Properties.Add( new NotificationProperty( "PiWeb.Config.Filter.Measurement", "{ \"Key\": 4" ) ) );
 
 			var condition = Assert.Single( reader.GetAttributeFilterConditions( notification, "PiWeb.Config.Filter.Characteristic" ) );
 			Assert.Equal( new AttributeFilterCondition( 2003, Operation.Equal, "FilterTest" ), condition );

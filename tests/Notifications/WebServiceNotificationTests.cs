@@ -41,7 +41,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		{
 			var notifications = InboxTests.CreateNotifications( 57 );
 			var date = new DateTimeOffset( 2024, 5, 6, 7, 8, 9, TimeSpan.FromHours( 2 ) );
-			notifications[ 0 ] = notifications[ 0 ].ToBuilder().WithProperties( ( "count", 3 ), ( "value", 1.5 ), ( "when", date ), ( "ok", true ), ( "text", "t" ) );
+			notifications[ 0 ] = notifications[ 0 ].With( b => b.Properties = ImmutableList.Create( new NotificationProperty( "count", 3 ),
+				new NotificationProperty( "value", 1.5 ), new NotificationProperty( "when", date ), new NotificationProperty( "ok", true ), new NotificationProperty( "text", "t" ) ) );
 			foreach( var notification in notifications )
 				_Fixture.Server.AddNotification( notification.CreateGetViewModel() );
 
@@ -73,15 +74,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 
 			_Fixture.Server.SecurityEnabled = true;
 			await Assert.ThrowsAsync<LoginCanceledException>( () => repository.GetNotificationsAsync( null, 5, CancellationToken.None ) );
-		}
-	}
-
-	internal static class NotificationBuilderExtensions
-	{
-		public static Notification WithProperties( this NotificationBuilder builder, params (string Key, object Value)[] properties )
-		{
-			builder.Properties = properties.Select( p => new NotificationProperty( p.Key, p.Value ) ).ToImmutableList();
-			return builder.ToNotification();
 		}
 	}
 }
