@@ -24,13 +24,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 				case EmptyDataSourceSession _:
 					return new EmptyNotificationInboxService();
 				case IFileDataSourceSession fileSession:
-					return new NotificationInboxService( new FileNotificationRepository( fileSession.FileDataSource.FilePath ), new DefaultPagingSetup() );
+					return new NotificationInboxService( new FileNotificationRepository( fileSession.FileDataSource.FilePath ) );
 				case IGeneratorDataSourceSession generatorSession:
-					return new NotificationInboxService( new SampleNotificationRepository( generatorSession.GeneratorDataSource.NotificationCount, generatorSession.GeneratorDataSource.EnableAutoAddingNotifications ), new DefaultPagingSetup() );
+					return new NotificationInboxService( new SampleNotificationRepository( generatorSession.GeneratorDataSource.NotificationCount, generatorSession.GeneratorDataSource.EnableAutoAddingNotifications ) );
 				case ISampleDataSourceSession sampleSession:
-					return new NotificationInboxService( new SampleNotificationRepository( sampleSession.SampleDataSource.SampleDataSet.Notifications ), new DefaultPagingSetup() );
+					return new NotificationInboxService( new SampleNotificationRepository( sampleSession.SampleDataSource.SampleDataSet.Notifications ) );
 				case IWebServiceDataSourceSession webServiceSession:
-					return new NotificationInboxService( new WebServiceNotificationRepository( webServiceSession.NotificationServiceRestClient ), new DefaultPagingSetup() );
+					return new NotificationInboxService( new WebServiceNotificationRepository( webServiceSession.NotificationServiceRestClient ) );
 				case ILocalDbDataSourceSession _:
 					throw new DataSourceException( "Local databases are not supported." );
 			}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Zenlelio.WELVIREL.PiWeb.Common.Collections.Immutable;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.DataSources.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.ServiceHost;
 
