@@ -28,8 +28,6 @@ namespace QdbInterfaces
 		private readonly object _Lock = new object();
 		private readonly Dictionary<DataServerService, Version[]> _InterfaceVersions = new Dictionary<DataServerService, Version[]>();
 		private readonly Dictionary<string, string> _Users = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
-		private readonly HashSet<string> _Certificates = new HashSet<string>();
-		private readonly HashSet<string> _AccessTokens = new HashSet<string>();
 		private readonly List<(RawDataInformation Information, byte[] Data)> _RawData = new List<(RawDataInformation, byte[])>();
 		private volatile bool _SecurityEnabled;
 
@@ -92,34 +90,12 @@ namespace QdbInterfaces
 				_Users[ userName ] = password;
 		}
 
-		public void AcceptCertificate( string subject )
-		{
-			lock( _Lock )
-				_Certificates.Add( subject );
-		}
-
-		public void AcceptAccessToken( string accessToken )
-		{
-			lock( _Lock )
-				_AccessTokens.Add( accessToken );
-		}
-
+		/// <summary>Accepts a user name and password given to <see cref="AcceptUser"/>; no other credential.</summary>
 		internal bool Accepts( ICredential credential )
 		{
 			lock( _Lock )
-			{
-				switch( credential )
-				{
-					case UsernamePasswordCredential user:
-						return user.Username != null && _Users.TryGetValue( user.Username, out var password ) && password == user.Password;
-					case CertificateCredential certificate:
-						return _Certificates.Contains( certificate.DisplayId );
-					case OAuthTokenCredential token:
-						return _AccessTokens.Contains( token.AccessToken );
-					default:
-						return false;
-				}
-			}
+				return credential is UsernamePasswordCredential user && user.Username != null &&
+				       _Users.TryGetValue( user.Username, out var password ) && password == user.Password;
 		}
 
 		/// <summary>Integrated login: the account is accepted by name, without a password.</summary>
@@ -165,7 +141,7 @@ namespace QdbInterfaces
 			lock( _Lock )
 			{
 				var key = _RawData.Where( r => r.Information.PartUuid == partUuid ).Select( r => r.Information.Key + 1 ).DefaultIfEmpty( 0 ).Max();
-				var information = new RawDataInformation( partUuid, key, fileName, data.Length );
+				var information = new RawDataInformation( partUuid, key, fileName );
 				_RawData.Add( ( information, data.ToArray() ) );
 				return information;
 			}

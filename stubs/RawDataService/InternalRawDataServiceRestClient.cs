@@ -11,18 +11,16 @@ namespace RawDataService.Rest
 	/// <summary>A raw data file stored for a part.</summary>
 	public sealed class RawDataInformation
 	{
-		public RawDataInformation( Guid partUuid, int key, string fileName, int size )
+		public RawDataInformation( Guid partUuid, int key, string fileName )
 		{
 			PartUuid = partUuid;
 			Key = key;
 			FileName = fileName;
-			Size = size;
 		}
 
 		public Guid PartUuid { get; }
 		public int Key { get; }
 		public string FileName { get; }
-		public int Size { get; }
 	}
 
 	/// <summary>Selects raw data files by name; a condition without a name selects all.</summary>

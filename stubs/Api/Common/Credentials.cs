@@ -24,26 +24,16 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities
 		public string DisplayId => Username;
 	}
 
+	/// <summary>Only asked for and passed on by the project; the data server stand-in accepts none.</summary>
 	public sealed class CertificateCredential : ICredential
 	{
-		public CertificateCredential( string subject )
-		{
-			DisplayId = subject;
-		}
-
 		public string DisplayId { get; }
 	}
 
+	/// <summary>Only asked for and passed on by the project; the data server stand-in accepts none.</summary>
 	public sealed class OAuthTokenCredential : ICredential
 	{
-		public OAuthTokenCredential( string displayId, string accessToken )
-		{
-			DisplayId = displayId;
-			AccessToken = accessToken;
-		}
-
 		public string DisplayId { get; }
-		public string AccessToken { get; }
 	}
 }
 

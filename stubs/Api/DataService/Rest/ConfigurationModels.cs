@@ -1,7 +1,6 @@
 // Stand-in replacement for the configuration, attribute and catalog models of the outside data
 // service client library.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest

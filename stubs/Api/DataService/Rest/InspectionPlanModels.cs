@@ -1,7 +1,6 @@
 // Stand-in replacement for the inspection plan models of the outside data service client library:
 // paths of parts and characteristics, their elements and the entity kinds.
 using System;
-using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 
@@ -73,7 +72,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 		public int Count => _Elements.Length;
 		public bool IsRoot => _Elements.IsEmpty;
-		public PathElement this[ int index ] => _Elements[ index ];
 		public PathElement LastElement => IsRoot ? null : _Elements[ _Elements.Length - 1 ];
 		public InspectionPlanEntity Type => LastElement?.Type ?? InspectionPlanEntity.Part;
 

@@ -50,8 +50,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections.Immutable
 			return Array.BinarySearch( _Items, item, KeyComparer );
 		}
 
-		public bool Contains( T item ) => IndexOf( item ) >= 0;
-
 		/// <summary>
 		/// The items from position <paramref name="index"/> to the end, in order.
 		/// </summary>
@@ -122,8 +120,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections.Immutable
 				if( Count > 0 )
 					_Items = new List<T>();
 			}
-
-			public bool Contains( T item ) => Find( item ) >= 0;
 
 			/// <summary>
 			/// Finds the stored item the comparer finds equal to <paramref name="equalValue"/>.

@@ -67,24 +67,19 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		}
 	}
 
-	/// <summary>An inspection plan entity as the filter sees it: path, kind and parsed attribute values.</summary>
+	/// <summary>
+	/// An inspection plan entity as the filter sees it: path, kind and parsed attribute values (the
+	/// filter reads nothing else of what the caller passes).
+	/// </summary>
 	public sealed class SimpleInspectionPlanEntity
 	{
 		public SimpleInspectionPlanEntity( Guid uuid, int version, DateTime timestamp, string comment, PathInformation path, InspectionPlanEntity type, IDictionary<ushort, object> attributes )
 		{
-			Uuid = uuid;
-			Version = version;
-			Timestamp = timestamp;
-			Comment = comment;
 			Path = path ?? throw new ArgumentNullException( nameof( path ) );
 			Type = type;
 			Attributes = ( attributes ?? throw new ArgumentNullException( nameof( attributes ) ) ).ToImmutableDictionary();
 		}
 
-		public Guid Uuid { get; }
-		public int Version { get; }
-		public DateTime Timestamp { get; }
-		public string Comment { get; }
 		public PathInformation Path { get; }
 		public InspectionPlanEntity Type { get; }
 		public IImmutableDictionary<ushort, object> Attributes { get; }

@@ -120,16 +120,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements
 namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements.Exceptions
 {
 	/// <summary>
-	/// Reading one or more measurements failed; names the measurements asked for.
+	/// Reading one or more measurements failed (no caller reads which ones, so they are not kept).
 	/// </summary>
 	public class MeasurementReadException : Exception
 	{
 		public MeasurementReadException( string message, IEnumerable<Guid> measurementUuids )
 			: base( message )
 		{
-			MeasurementUuids = ( measurementUuids ?? Enumerable.Empty<Guid>() ).ToImmutableList();
 		}
-
-		public IImmutableList<Guid> MeasurementUuids { get; }
 	}
 }
