@@ -22,7 +22,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		private static readonly Guid Part = Guid.Parse( "aaaaaaaa-0000-0000-0000-00000000000a" );
 
 		// The second and third share a creation date; the first is the newest.
-		private static readonly string Json = $@"[
+		internal static readonly string Json = $@"[
   {{ ""id"": ""{Second}"", ""created"": ""2024-03-01T08:00:00+00:00"", ""modified"": ""2024-03-01T09:00:00+00:00"",
      ""type"": ""Trend"", ""subject"": ""second"", ""message"": ""m"", ""source"": ""Line 1"", ""priority"": ""Medium"",
      ""readState"": ""Unread"", ""markState"": ""None"", ""properties"": [], ""partUuids"": [], ""measurementUuids"": [], ""characteristicUuids"": [] }},
