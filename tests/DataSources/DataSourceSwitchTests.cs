@@ -186,7 +186,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 
 			Assert.IsType<EmptyDataSourceSession>( _Manager.CurrentDataSourceSession );
 			var local = await DataSourceHelper.CreateFromConnection( LocalConnection( missing ) ).CreateSession( new QueuedLoginHandler(), null );
-			await Assert.ThrowsAsync<DataSourceException>( () => local.Test( CancellationToken.None ) );
+			Assert.Contains( Path.GetFileName( missing ), ( await Assert.ThrowsAsync<DataSourceException>( () => local.Test( CancellationToken.None ) ) ).Message );
 			var spelling = new FileDataSource( Path.Combine( Path.GetTempPath(), "folder", "..", Path.GetFileName( missing ) ) + Path.DirectorySeparatorChar );
 			Assert.True( new FileDataSource( missing ).Equals( (IDataSource)spelling ) );
 			Assert.Equal( new FileDataSource( missing ).GetHashCode(), spelling.GetHashCode() );

@@ -39,21 +39,21 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				var uri = new Uri( LocalDbDataSource.Connection.DatabaseUrl );
 
 				if ( !File.Exists(uri.LocalPath) )
-					throw new DataSourceException( "File '{File.FullName}' does not exist." );
+					throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist." );
 
 				return Task.FromResult( true );
 			}
 			catch( InvalidOperationException e )
 			{
-				throw new DataSourceException( "File '{File.FullName}' does not exist.", e );
+				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist.", e );
 			}
 			catch( UriFormatException e )
 			{
-				throw new DataSourceException( "File '{File.FullName}' does not exist.", e );
+				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist.", e );
 			}
 			catch( IOException e )
 			{
-				throw new DataSourceException( "File '{File.FullName}' does not exist.", e );
+				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist.", e );
 			}
 		}
 
