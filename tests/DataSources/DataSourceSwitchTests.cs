@@ -128,17 +128,18 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 				new GeneratorDataSourceSession( new GeneratorDataSource( 2 ) ), SampleHosts.Session( SampleHosts.DataSet( "Trend" ) ), await fixture.Session()
 			};
 			var local = new LocalDbDataSourceSession( new LocalDbDataSource( LocalConnection( "/missing.db" ) ), new QueuedLoginHandler() );
-			Type[] Three( Type empty, Type sample, Type web ) => new[] { empty, empty, empty, sample, web };
+			// The empty, file and generator sessions share one repository type.
+			Type[] Repositories( Type empty, Type sample, Type web ) => new[] { empty, empty, empty, sample, web };
 			var factories = new (Func<IDataSourceSession, object> Create, Type[] Repositories)[]
 			{
 				( new InboxFactory().CreateInbox, new[] { typeof( EmptyNotificationInboxService ), typeof( FileNotificationRepository ), typeof( SampleNotificationRepository ),
 					typeof( SampleNotificationRepository ), typeof( WebServiceNotificationRepository ) } ),
-				( new MeasurementServiceFactory().Create, Three( typeof( EmptyMeasurementRepository ), typeof( SampleMeasurementRepository ), typeof( WebServiceMeasurementRepository ) ) ),
-				( new ConfigurationServiceFactory().CreateConfigurationService, Three( typeof( DefaultConfigurationRepository ), typeof( SampleConfigurationRepository ), typeof( WebServiceConfigurationRepository ) ) ),
-				( new InspectionPlanServiceFactory().Create, Three( typeof( EmptyInspectionPlanRepository ), typeof( SampleInspectionPlanRepository ), typeof( WebServiceInspectionPlanRepository ) ) ),
-				( new InspectionPlanPartsServiceFactory().CreateInspectionPlanService, Three( typeof( EmptyInspectionPlanRepository ), typeof( SampleInspectionPlanRepository ), typeof( WebServiceInspectionPlanRepository ) ) ),
-				( new AlarmRuleServiceFactory().CreateAlarmRuleService, Three( typeof( EmptyAlarmRuleRepository ), typeof( SampleAlarmRuleRepository ), typeof( WebServiceAlarmRuleRepository ) ) ),
-				( new AlarmRuleDefinitionServiceFactory().CreateAlarmRuleDefinitionService, Three( typeof( EmptyAlarmRuleDefinitionRepository ), typeof( SampleAlarmRuleDefinitionRepository ),
+				( new MeasurementServiceFactory().Create, Repositories( typeof( EmptyMeasurementRepository ), typeof( SampleMeasurementRepository ), typeof( WebServiceMeasurementRepository ) ) ),
+				( new ConfigurationServiceFactory().CreateConfigurationService, Repositories( typeof( DefaultConfigurationRepository ), typeof( SampleConfigurationRepository ), typeof( WebServiceConfigurationRepository ) ) ),
+				( new InspectionPlanServiceFactory().Create, Repositories( typeof( EmptyInspectionPlanRepository ), typeof( SampleInspectionPlanRepository ), typeof( WebServiceInspectionPlanRepository ) ) ),
+				( new InspectionPlanPartsServiceFactory().CreateInspectionPlanService, Repositories( typeof( EmptyInspectionPlanRepository ), typeof( SampleInspectionPlanRepository ), typeof( WebServiceInspectionPlanRepository ) ) ),
+				( new AlarmRuleServiceFactory().CreateAlarmRuleService, Repositories( typeof( EmptyAlarmRuleRepository ), typeof( SampleAlarmRuleRepository ), typeof( WebServiceAlarmRuleRepository ) ) ),
+				( new AlarmRuleDefinitionServiceFactory().CreateAlarmRuleDefinitionService, Repositories( typeof( EmptyAlarmRuleDefinitionRepository ), typeof( SampleAlarmRuleDefinitionRepository ),
 					typeof( WebServiceAlarmRuleDefinitionRepository ) ) )
 			};
 
