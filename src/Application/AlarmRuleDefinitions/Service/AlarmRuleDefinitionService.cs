@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Immutable;
-using System.Linq;
 using System.Threading.Tasks;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRuleDefinitions;
-using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Extensions.AlarmRuleDefinitionPackaging.Core;
+using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Service;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinitions.Service
 {
@@ -18,12 +17,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		#region Fields
 
 		private readonly IAlarmRuleDefinitionRepository _Repository;
-		private readonly object _LockScope = new object();
-
-		private ImmutableList<AlarmRuleDefinition> _ReadDefinitions = ImmutableList<AlarmRuleDefinition>.Empty;
-		private ImmutableList<AlarmRuleDefinitionPackage> _AddedPackages = ImmutableList<AlarmRuleDefinitionPackage>.Empty;
-		private ImmutableDictionary<Guid, AlarmRuleDefinitionPackage> _UpdatedPackages = ImmutableDictionary<Guid, AlarmRuleDefinitionPackage>.Empty;
-		private ImmutableHashSet<Guid> _DeletedDefinitions = ImmutableHashSet<Guid>.Empty;
+		private readonly LocalEdits<AlarmRuleDefinition, AlarmRuleDefinitionPackage> _Edits =
+			new LocalEdits<AlarmRuleDefinition, AlarmRuleDefinitionPackage>( definition => definition.Uuid, package => package.Uuid );
 
 		#endregion
 
@@ -52,12 +47,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		{
 			get
 			{
-				lock( _LockScope )
-				{
-					return _ReadDefinitions.Select( CreateEntry )
-					                       .Concat( _AddedPackages.Select( package => new AlarmRuleDefinitionEntry( package.Definition, DataChange.Added ) ) )
-					                       .ToImmutableList();
-				}
+				return _Edits.GetEntries( ( definition, state ) => new AlarmRuleDefinitionEntry( definition, state ),
+					( package, state ) => new AlarmRuleDefinitionEntry( package.Definition, state ) );
 			}
 		}
 
@@ -67,68 +58,32 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 
 		public async Task ReadAsync()
 		{
-			var definitions = await _Repository.GetAlarmRuleDefinitionsAsync();
-			lock( _LockScope )
-			{
-				_ReadDefinitions = definitions?.ToImmutableList() ?? ImmutableList<AlarmRuleDefinition>.Empty;
-			}
-
+			_Edits.SetRead( await _Repository.GetAlarmRuleDefinitionsAsync() );
 			OnChanged();
 		}
 
 		/// <summary>
-		/// Sends deletions, updates and additions in this order. Each edit leaves the local edits
-		/// and joins the read definitions as soon as the repository took it, so a failure keeps
-		/// only the edits not yet written.
+		/// Sends deletions, updates and additions in this order, each package as its binary. Each
+		/// edit leaves the local edits and joins the read definitions as soon as the repository took
+		/// it, so a failure keeps only the edits not yet written.
 		/// </summary>
 		public async Task WriteAsync()
 		{
-			ImmutableHashSet<Guid> deleted;
-			ImmutableDictionary<Guid, AlarmRuleDefinitionPackage> updated;
-			ImmutableList<AlarmRuleDefinitionPackage> added;
-			lock( _LockScope )
-			{
-				deleted = _DeletedDefinitions;
-				updated = _UpdatedPackages;
-				added = _AddedPackages;
-			}
-
 			try
 			{
-				foreach( var uuid in deleted )
-				{
-					await _Repository.DeleteAlarmRuleDefinitionBinaryAsync( uuid );
-					lock( _LockScope )
+				await _Edits.WriteAsync( uuid => _Repository.DeleteAlarmRuleDefinitionBinaryAsync( uuid ),
+					async ( uuid, package ) =>
 					{
-						_DeletedDefinitions = _DeletedDefinitions.Remove( uuid );
-						_ReadDefinitions = _ReadDefinitions.RemoveAll( definition => definition.Uuid == uuid );
-					}
-				}
-
-				foreach( var update in updated )
-				{
-					var binary = ToBinary( update.Key, update.Value );
-					await _Repository.UpdateAlarmRuleDefinitionBinaryAsync( binary );
-					lock( _LockScope )
+						var binary = ToBinary( uuid, package );
+						await _Repository.UpdateAlarmRuleDefinitionBinaryAsync( binary );
+						return FromBinary( binary ).Definition;
+					},
+					async package =>
 					{
-						if( _UpdatedPackages.TryGetValue( update.Key, out var current ) && current == update.Value )
-							_UpdatedPackages = _UpdatedPackages.Remove( update.Key );
-						var index = _ReadDefinitions.FindIndex( definition => definition.Uuid == update.Key );
-						if( index >= 0 )
-							_ReadDefinitions = _ReadDefinitions.SetItem( index, FromBinary( binary ).Definition );
-					}
-				}
-
-				foreach( var package in added )
-				{
-					var binary = ToBinary( package.Uuid, package );
-					await _Repository.AddAlarmRuleDefinitionBinaryAsync( binary );
-					lock( _LockScope )
-					{
-						_AddedPackages = _AddedPackages.Remove( package );
-						_ReadDefinitions = _ReadDefinitions.Add( FromBinary( binary ).Definition );
-					}
-				}
+						var binary = ToBinary( package.Uuid, package );
+						await _Repository.AddAlarmRuleDefinitionBinaryAsync( binary );
+						return FromBinary( binary ).Definition;
+					} );
 			}
 			finally
 			{
@@ -138,13 +93,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 
 		public void Discard()
 		{
-			lock( _LockScope )
-			{
-				_AddedPackages = _AddedPackages.Clear();
-				_UpdatedPackages = _UpdatedPackages.Clear();
-				_DeletedDefinitions = _DeletedDefinitions.Clear();
-			}
-
+			_Edits.Discard();
 			OnChanged();
 		}
 
@@ -154,15 +103,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		/// </summary>
 		public async Task<AlarmRuleDefinitionPackage> GetAlarmRuleDefinitionPackageAsync( Guid uuid )
 		{
-			lock( _LockScope )
-			{
-				if( _DeletedDefinitions.Contains( uuid ) )
-					return null;
-
-				var local = _AddedPackages.FirstOrDefault( package => package.Uuid == uuid );
-				if( local != null || _UpdatedPackages.TryGetValue( uuid, out local ) )
-					return local;
-			}
+			if( _Edits.TryGetLocal( uuid, out var local ) )
+				return local;
 
 			var binary = await _Repository.GetAlarmRuleDefinitionBinaryAsync( uuid );
 			return binary == null ? null : FromBinary( binary );
@@ -176,22 +118,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		{
 			if( package == null ) throw new ArgumentNullException( nameof( package ) );
 
-			lock( _LockScope )
-			{
-				var isRead = _ReadDefinitions.Any( definition => definition.Uuid == package.Uuid );
-				if( _AddedPackages.Any( added => added.Uuid == package.Uuid ) || isRead && !_DeletedDefinitions.Contains( package.Uuid ) )
-					throw new ArgumentException( $"An alarm rule definition with uuid {package.Uuid} exists already.", nameof( package ) );
-
-				if( isRead )
-				{
-					_DeletedDefinitions = _DeletedDefinitions.Remove( package.Uuid );
-					_UpdatedPackages = _UpdatedPackages.SetItem( package.Uuid, package );
-				}
-				else
-				{
-					_AddedPackages = _AddedPackages.Add( package );
-				}
-			}
+			if( !_Edits.TryAdd( package ) )
+				throw new ArgumentException( $"An alarm rule definition with uuid {package.Uuid} exists already.", nameof( package ) );
 
 			OnChanged();
 		}
@@ -202,19 +130,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		/// </summary>
 		public void DeleteAlarmRuleDefinitionPackage( Guid uuid )
 		{
-			lock( _LockScope )
-			{
-				if( _AddedPackages.Any( package => package.Uuid == uuid ) )
-				{
-					_AddedPackages = _AddedPackages.RemoveAll( package => package.Uuid == uuid );
-				}
-				else if( _ReadDefinitions.Any( definition => definition.Uuid == uuid ) )
-				{
-					_UpdatedPackages = _UpdatedPackages.Remove( uuid );
-					_DeletedDefinitions = _DeletedDefinitions.Add( uuid );
-				}
-			}
-
+			_Edits.Delete( uuid );
 			OnChanged();
 		}
 
@@ -226,16 +142,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		{
 			if( package == null ) throw new ArgumentNullException( nameof( package ) );
 
-			lock( _LockScope )
-			{
-				var addedIndex = _AddedPackages.FindIndex( added => added.Uuid == uuid );
-				if( addedIndex >= 0 )
-					_AddedPackages = _AddedPackages.SetItem( addedIndex, package );
-				else if( _ReadDefinitions.Any( definition => definition.Uuid == uuid ) && !_DeletedDefinitions.Contains( uuid ) )
-					_UpdatedPackages = _UpdatedPackages.SetItem( uuid, package );
-				else
-					throw new ArgumentException( $"There is no alarm rule definition with uuid {uuid} to update.", nameof( uuid ) );
-			}
+			if( !_Edits.TryUpdate( uuid, package ) )
+				throw new ArgumentException( $"There is no alarm rule definition with uuid {uuid} to update.", nameof( uuid ) );
 
 			OnChanged();
 		}
@@ -262,16 +170,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		private static AlarmRuleDefinitionPackage FromBinary( AlarmRuleDefinitionBinary binary )
 		{
 			return AlarmRuleDefinitionPackage.FromBytes( binary.Content );
-		}
-
-		private AlarmRuleDefinitionEntry CreateEntry( AlarmRuleDefinition definition )
-		{
-			if( _DeletedDefinitions.Contains( definition.Uuid ) )
-				return new AlarmRuleDefinitionEntry( definition, DataChange.Deleted );
-
-			return _UpdatedPackages.TryGetValue( definition.Uuid, out var updated )
-				? new AlarmRuleDefinitionEntry( updated.Definition, DataChange.Modified )
-				: new AlarmRuleDefinitionEntry( definition, DataChange.Unchanged );
 		}
 
 		private void OnChanged()

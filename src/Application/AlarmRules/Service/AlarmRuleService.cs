@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Immutable;
-using System.Linq;
 using System.Threading.Tasks;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AlarmRules;
-using Zenlelio.WELVIREL.PiWeb.Common.Util;
 
 namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Service
 {
@@ -16,12 +14,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		#region Fields
 
 		private readonly IAlarmRuleRepository _Repository;
-		private readonly object _LockScope = new object();
-
-		private ImmutableList<AlarmRule> _ReadRules = ImmutableList<AlarmRule>.Empty;
-		private ImmutableList<AlarmRule> _AddedRules = ImmutableList<AlarmRule>.Empty;
-		private ImmutableDictionary<Guid, AlarmRule> _UpdatedRules = ImmutableDictionary<Guid, AlarmRule>.Empty;
-		private ImmutableHashSet<Guid> _DeletedRules = ImmutableHashSet<Guid>.Empty;
+		private readonly LocalEdits<AlarmRule, AlarmRule> _Edits = new LocalEdits<AlarmRule, AlarmRule>( rule => rule.Uuid, rule => rule.Uuid );
 
 		#endregion
 
@@ -47,15 +40,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		/// </summary>
 		public IImmutableList<AlarmRuleEntry> Entries
 		{
-			get
-			{
-				lock( _LockScope )
-				{
-					return _ReadRules.Select( CreateEntry )
-					                 .Concat( _AddedRules.Select( rule => new AlarmRuleEntry( rule, DataChange.Added ) ) )
-					                 .ToImmutableList();
-				}
-			}
+			get { return _Edits.GetEntries( ( rule, state ) => new AlarmRuleEntry( rule, state ), ( rule, state ) => new AlarmRuleEntry( rule, state ) ); }
 		}
 
 		#endregion
@@ -79,50 +64,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		/// </summary>
 		public async Task WriteAsync()
 		{
-			ImmutableHashSet<Guid> deleted;
-			ImmutableDictionary<Guid, AlarmRule> updated;
-			ImmutableList<AlarmRule> added;
-			lock( _LockScope )
-			{
-				deleted = _DeletedRules;
-				updated = _UpdatedRules;
-				added = _AddedRules;
-			}
-
 			try
 			{
-				foreach( var uuid in deleted )
-				{
-					await _Repository.DeleteAlarmRuleAsync( uuid );
-					lock( _LockScope )
-					{
-						_DeletedRules = _DeletedRules.Remove( uuid );
-						_ReadRules = _ReadRules.RemoveAll( rule => rule.Uuid == uuid );
-					}
-				}
-
-				foreach( var rule in updated.Values )
-				{
-					await _Repository.UpdateAlarmRuleAsync( rule );
-					lock( _LockScope )
-					{
-						if( _UpdatedRules.TryGetValue( rule.Uuid, out var current ) && current == rule )
-							_UpdatedRules = _UpdatedRules.Remove( rule.Uuid );
-						var index = _ReadRules.FindIndex( r => r.Uuid == rule.Uuid );
-						if( index >= 0 )
-							_ReadRules = _ReadRules.SetItem( index, rule );
-					}
-				}
-
-				foreach( var rule in added )
-				{
-					await _Repository.AddAlarmRuleAsync( rule );
-					lock( _LockScope )
-					{
-						_AddedRules = _AddedRules.Remove( rule );
-						_ReadRules = _ReadRules.Add( rule );
-					}
-				}
+				await _Edits.WriteAsync( uuid => _Repository.DeleteAlarmRuleAsync( uuid ),
+					async ( uuid, rule ) => { await _Repository.UpdateAlarmRuleAsync( rule ); return rule; },
+					async rule => { await _Repository.AddAlarmRuleAsync( rule ); return rule; } );
 			}
 			finally
 			{
@@ -132,25 +78,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 
 		public void Discard()
 		{
-			lock( _LockScope )
-			{
-				_AddedRules = _AddedRules.Clear();
-				_UpdatedRules = _UpdatedRules.Clear();
-				_DeletedRules = _DeletedRules.Clear();
-			}
-
+			_Edits.Discard();
 			OnChanged();
 		}
 
 		public void Discard( Guid uuid )
 		{
-			lock( _LockScope )
-			{
-				_AddedRules = _AddedRules.RemoveAll( rule => rule.Uuid == uuid );
-				_UpdatedRules = _UpdatedRules.Remove( uuid );
-				_DeletedRules = _DeletedRules.Remove( uuid );
-			}
-
+			_Edits.Discard( uuid );
 			OnChanged();
 		}
 
@@ -162,22 +96,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		{
 			if( alarmRule == null ) throw new ArgumentNullException( nameof( alarmRule ) );
 
-			lock( _LockScope )
-			{
-				var isRead = _ReadRules.Any( rule => rule.Uuid == alarmRule.Uuid );
-				if( _AddedRules.Any( rule => rule.Uuid == alarmRule.Uuid ) || isRead && !_DeletedRules.Contains( alarmRule.Uuid ) )
-					throw new ArgumentException( $"An alarm rule with uuid {alarmRule.Uuid} exists already.", nameof( alarmRule ) );
-
-				if( isRead )
-				{
-					_DeletedRules = _DeletedRules.Remove( alarmRule.Uuid );
-					_UpdatedRules = _UpdatedRules.SetItem( alarmRule.Uuid, alarmRule );
-				}
-				else
-				{
-					_AddedRules = _AddedRules.Add( alarmRule );
-				}
-			}
+			if( !_Edits.TryAdd( alarmRule ) )
+				throw new ArgumentException( $"An alarm rule with uuid {alarmRule.Uuid} exists already.", nameof( alarmRule ) );
 
 			OnChanged();
 		}
@@ -187,19 +107,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		/// </summary>
 		public void DeleteAlarmRule( Guid uuid )
 		{
-			lock( _LockScope )
-			{
-				if( _AddedRules.Any( rule => rule.Uuid == uuid ) )
-				{
-					_AddedRules = _AddedRules.RemoveAll( rule => rule.Uuid == uuid );
-				}
-				else if( _ReadRules.Any( rule => rule.Uuid == uuid ) )
-				{
-					_UpdatedRules = _UpdatedRules.Remove( uuid );
-					_DeletedRules = _DeletedRules.Add( uuid );
-				}
-			}
-
+			_Edits.Delete( uuid );
 			OnChanged();
 		}
 
@@ -210,16 +118,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		{
 			if( alarmRule == null ) throw new ArgumentNullException( nameof( alarmRule ) );
 
-			lock( _LockScope )
-			{
-				var addedIndex = _AddedRules.FindIndex( rule => rule.Uuid == alarmRule.Uuid );
-				if( addedIndex >= 0 )
-					_AddedRules = _AddedRules.SetItem( addedIndex, alarmRule );
-				else if( _ReadRules.Any( rule => rule.Uuid == alarmRule.Uuid ) && !_DeletedRules.Contains( alarmRule.Uuid ) )
-					_UpdatedRules = _UpdatedRules.SetItem( alarmRule.Uuid, alarmRule );
-				else
-					throw new ArgumentException( $"There is no alarm rule with uuid {alarmRule.Uuid} to update.", nameof( alarmRule ) );
-			}
+			if( !_Edits.TryUpdate( alarmRule.Uuid, alarmRule ) )
+				throw new ArgumentException( $"There is no alarm rule with uuid {alarmRule.Uuid} to update.", nameof( alarmRule ) );
 
 			OnChanged();
 		}
@@ -240,23 +140,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 
 		private async Task ReadInternalAsync( Task<IImmutableList<AlarmRule>> readTask )
 		{
-			var rules = await readTask;
-			lock( _LockScope )
-			{
-				_ReadRules = rules?.ToImmutableList() ?? ImmutableList<AlarmRule>.Empty;
-			}
-
+			_Edits.SetRead( await readTask );
 			OnChanged();
-		}
-
-		private AlarmRuleEntry CreateEntry( AlarmRule rule )
-		{
-			if( _DeletedRules.Contains( rule.Uuid ) )
-				return new AlarmRuleEntry( rule, DataChange.Deleted );
-
-			return _UpdatedRules.TryGetValue( rule.Uuid, out var updated )
-				? new AlarmRuleEntry( updated, DataChange.Modified )
-				: new AlarmRuleEntry( rule, DataChange.Unchanged );
 		}
 
 		private void OnChanged()
