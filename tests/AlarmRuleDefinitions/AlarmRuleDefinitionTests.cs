@@ -55,8 +55,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 			service.DeleteAlarmRuleDefinitionPackage( D2.Uuid );
 
 			Assert.Equal( "added:Added,d1-new:Modified,d2:Deleted", States( service ) );
-			Assert.Same( added, await service.GetAlarmRuleDefinitionPackageAsync( added.Uuid ) );
-			Assert.Null( await service.GetAlarmRuleDefinitionPackageAsync( D2.Uuid ) );
 
 			service.Discard();
 			Assert.Equal( "d1:Unchanged,d2:Unchanged", States( service ) );
@@ -74,7 +72,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 
 			Assert.Null( await repository.GetAlarmRuleDefinitionAsync( D1.Uuid ) );
 			Assert.Equal( "added:Added,d2:Unchanged", States( service ) );
-			Assert.Null( await service.GetAlarmRuleDefinitionPackageAsync( D2.Uuid ) );
 		}
 
 		[Fact]

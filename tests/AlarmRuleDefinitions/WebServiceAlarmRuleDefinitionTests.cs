@@ -74,6 +74,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 				Assert.Equal( "second", definition.Name );
 				Assert.True( definition.Icon.IsDefault );
 				deleter.DeleteAlarmRuleDefinitionPackage( uuid );
+				Assert.Equal( "second", ( await deleter.GetAlarmRuleDefinitionPackageAsync( uuid ) ).Definition.Name );
 				await deleter.WriteAsync();
 			}
 

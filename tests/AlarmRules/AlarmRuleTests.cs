@@ -123,6 +123,27 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 		}
 
 		[Fact]
+		public async Task PendingEditsStayAfterAReadWithoutTheirRulesUntilDiscardedOrStored()
+		{
+			var (service, repository) = await ReadServiceAsync();
+			var host = new AlarmRuleServiceHost( new AlarmRuleServiceFactory(), SampleSession( R3 ), service );
+			host.Service.UpdateAlarmRule( Rule( PartB, "r3-new", R3.Uuid ) );
+			await host.Service.ReadForPartAsync( PartA );
+			Assert.Equal( "r1:Unchanged,r2:Unchanged,r3-new:Modified", States( host.Service ) );
+			Assert.NotEqual( ModificationStates.NoModifications, await host.GetLocalModificationInformationAsync() );
+			await host.DiscardChanges( CancellationToken.None );
+			Assert.Equal( "r1:Unchanged,r2:Unchanged", States( host.Service ) );
+
+			await host.Service.ReadAsync();
+			host.Service.DeleteAlarmRule( R3.Uuid );
+			await host.Service.ReadForPartAsync( PartA );
+			Assert.Equal( "r1:Unchanged,r2:Unchanged,r3:Deleted", States( host.Service ) );
+			await host.StoreChanges( CancellationToken.None );
+			Assert.Equal( "r1:Unchanged,r2:Unchanged", States( host.Service ) );
+			Assert.Null( await repository.GetAlarmRuleAsync( R3.Uuid ) );
+		}
+
+		[Fact]
 		public async Task HostAsksForAlarmsAndSwapsItsServiceOnDataSourceChange()
 		{
 			var (oldService, _) = await ReadServiceAsync();

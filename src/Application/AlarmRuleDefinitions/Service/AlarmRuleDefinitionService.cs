@@ -98,14 +98,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRuleDefinit
 		}
 
 		/// <summary>
-		/// A package edited locally is returned as edited, a locally deleted one as null; any other
-		/// is read from the repository's binary, or null where it has none.
+		/// Reads the package from the repository's binary, or null where it has none.
 		/// </summary>
 		public async Task<AlarmRuleDefinitionPackage> GetAlarmRuleDefinitionPackageAsync( Guid uuid )
 		{
-			if( _Edits.TryGetLocal( uuid, out var local ) )
-				return local;
-
 			var binary = await _Repository.GetAlarmRuleDefinitionBinaryAsync( uuid );
 			return binary == null ? null : FromBinary( binary );
 		}

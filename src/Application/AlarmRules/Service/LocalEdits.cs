@@ -10,6 +10,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 	/// <summary>
 	/// The items a service read from its repository, with the local edits beside them: added items,
 	/// updated items and the uuids of deleted read items, kept until they are written or discarded.
+	/// A read item with a pending update or delete stays among the read items after a read that
+	/// does not hold it.
 	/// Serves the alarm rule service and the alarm rule definition service.
 	/// </summary>
 	/// <typeparam name="TRead">The items read from the repository.</typeparam>
@@ -26,6 +28,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		private ImmutableList<TEdit> _Added = ImmutableList<TEdit>.Empty;
 		private ImmutableDictionary<Guid, TEdit> _Updated = ImmutableDictionary<Guid, TEdit>.Empty;
 		private ImmutableHashSet<Guid> _Deleted = ImmutableHashSet<Guid>.Empty;
+		private ImmutableHashSet<Guid> _Kept = ImmutableHashSet<Guid>.Empty;
 
 		#endregion
 
@@ -60,7 +63,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 		{
 			lock( _LockScope )
 			{
-				_Read = items?.ToImmutableList() ?? ImmutableList<TRead>.Empty;
+				var read = items?.ToImmutableList() ?? ImmutableList<TRead>.Empty;
+				var readUuids = read.Select( _ReadUuid ).ToImmutableHashSet();
+				var kept = _Read.Where( item => !readUuids.Contains( _ReadUuid( item ) ) && ( _Updated.ContainsKey( _ReadUuid( item ) ) || _Deleted.Contains( _ReadUuid( item ) ) ) ).ToImmutableList();
+				_Read = read.AddRange( kept );
+				_Kept = kept.Select( _ReadUuid ).ToImmutableHashSet();
 			}
 		}
 
@@ -98,6 +105,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 				{
 					if( _Updated.TryGetValue( update.Key, out var current ) && current == update.Value )
 						_Updated = _Updated.Remove( update.Key );
+					_Kept = _Kept.Remove( update.Key );
 					var index = _Read.FindIndex( item => _ReadUuid( item ) == update.Key );
 					if( index >= 0 )
 						_Read = _Read.SetItem( index, read );
@@ -122,6 +130,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 				_Added = _Added.Clear();
 				_Updated = _Updated.Clear();
 				_Deleted = _Deleted.Clear();
+				_Read = _Read.RemoveAll( item => _Kept.Contains( _ReadUuid( item ) ) );
+				_Kept = _Kept.Clear();
 			}
 		}
 
@@ -132,6 +142,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 				_Added = _Added.RemoveAll( edit => _EditUuid( edit ) == uuid );
 				_Updated = _Updated.Remove( uuid );
 				_Deleted = _Deleted.Remove( uuid );
+				if( _Kept.Contains( uuid ) )
+					_Read = _Read.RemoveAll( item => _ReadUuid( item ) == uuid );
+				_Kept = _Kept.Remove( uuid );
 			}
 		}
 
@@ -198,23 +211,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.AlarmRules.Servi
 			}
 
 			return true;
-		}
-
-		/// <summary>
-		/// True where the item is edited locally: with null for a deleted item, with the edit for an
-		/// added or updated one.
-		/// </summary>
-		public bool TryGetLocal( Guid uuid, out TEdit edit )
-		{
-			lock( _LockScope )
-			{
-				edit = null;
-				if( _Deleted.Contains( uuid ) )
-					return true;
-
-				edit = _Added.FirstOrDefault( added => _EditUuid( added ) == uuid );
-				return edit != null || _Updated.TryGetValue( uuid, out edit );
-			}
 		}
 
 		#endregion
