@@ -150,7 +150,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 			var host = new AlarmRuleServiceHost( new AlarmRuleServiceFactory(), new EmptyDataSourceSession(), oldService );
 			var newSession = SampleSession( R3 );
 			Assert.True( await host.CanAcceptDataSource( newSession, CancellationToken.None ) );
-			Assert.False( await host.CanAcceptDataSource( new EmptyDataSourceSession(), CancellationToken.None ) );
+			Assert.False( await host.CanAcceptDataSource( UnknownDataSourceSession.Instance, CancellationToken.None ) );
 
 			var changed = 0;
 			host.Changed += ( s, e ) => changed++;

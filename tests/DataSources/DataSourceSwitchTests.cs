@@ -75,7 +75,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 		}
 
 		[Fact]
-		public async Task Switch_FromEmptyToSampleFileGeneratorAndWebService_EveryHostServesTheNewSource()
+		public async Task Switch_FromEmptyToSampleBackToEmptyThenFileGeneratorAndWebService_EveryHostServesTheNewSource()
 		{
 			var dataSet = SampleHosts.DataSet( "MeasurementStatus" );
 			var measurement = dataSet.Measurements.First();
@@ -88,6 +88,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 				Assert.Equal( measurement.Uuid, ( await _Measurements.Service.GetMeasurementsAsync( new[] { measurement.Uuid } ) ).Single().Uuid );
 				await _AlarmRuleDefinitions.Service.ReadAsync();
 				Assert.Equal( dataSet.AlarmRuleDefinitions.Select( d => d.Uuid ), _AlarmRuleDefinitions.Service.Entries.Select( e => e.Rule.Uuid ) );
+				await SwitchAndReadInboxAsync( EmptyDataSource.Instance, 0 );
 
 				await SwitchAndReadInboxAsync( new FileDataSource( file ), 3 );
 				Assert.Empty( await _Measurements.Service.GetMeasurementsAsync( new[] { measurement.Uuid } ) );
@@ -159,7 +160,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 			new DatabaseConnection { Name = "local", DatabaseUrl = new Uri( file ).AbsoluteUri, ConnectionType = DatabaseConnectionType.LocalDb };
 
 		[Fact]
-		public async Task LocalDatabase_IsRefusedByEveryHostThatNeedsAFeatureItLacks()
+		public async Task LocalDatabase_IsRefusedByEveryHostThatNeedsAFeatureItLacks_OrSilentlyWithFailSilently()
 		{
 			var file = Path.GetTempFileName();
 			try
@@ -170,6 +171,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 
 				Assert.IsType<LocalDbDataSource>( source );
 				Assert.Equal( new IReplaceableDataSourceHost[] { _Measurements, _Inbox, _AlarmRules, _AlarmRuleDefinitions }, e.ListHosts() );
+				await _Manager.ChangeDataSourceAsync( source, null, ChangeDataSourceBehaviors.FailSilently );
 				Assert.All( _Hosts, host => Assert.IsType<EmptyDataSourceSession>( host.CurrentDataSourceSession ) );
 			}
 			finally

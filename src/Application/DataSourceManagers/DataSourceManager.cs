@@ -97,6 +97,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.DataSourceManage
 
                     await ApplyDataSource( session, behavior, cancellationToken );
                 }
+                catch( Exception e ) when( behavior.HasFlag( ChangeDataSourceBehaviors.FailSilently ) && !cancellationToken.IsCancellationRequested )
+                {
+                    // Every host keeps its current session; only a cancellation by the caller is
+                    // passed on.
+                    Log.Error( "Failed to change the data source.", e );
+                    return;
+                }
                 finally
                 {
                     IsChangingDataSource = false;
@@ -104,7 +111,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.DataSourceManage
             }
 
             // Raised outside the lock and only when no exception was thrown; an early return for
-            // the same source raises nothing.
+            // the same source or a silent failure raises nothing.
             DataSourceChanged?.Invoke( this, EventArgs.Empty );
         }
 

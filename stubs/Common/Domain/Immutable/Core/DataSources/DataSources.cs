@@ -70,7 +70,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.DataSources
 	}
 
 	/// <summary>
-	/// The "no data source" mode: a source without data whose sessions offer no feature.
+	/// The "no data source" mode: a source without data whose sessions support every feature and
+	/// hold nothing of any.
 	/// </summary>
 	public sealed class EmptyDataSource : IDataSource
 	{
@@ -92,7 +93,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.DataSources
 		public Task Test( CancellationToken cancellationToken ) => Task.CompletedTask;
 		public void Reset() { }
 		public Task<string> GetUserInformationDisplayTextAsync( CancellationToken cancellationToken = default ) => Task.FromResult<string>( null );
-		public Task<DataSourceFeatureState> Test( DataSourceFeature feature, CancellationToken cancellationToken = default ) => Task.FromResult( DataSourceFeatureState.NotSupported );
-		public Task<bool> HasFeature( DataSourceFeature feature, CancellationToken cancellationToken = default ) => Task.FromResult( false );
+		public Task<DataSourceFeatureState> Test( DataSourceFeature feature, CancellationToken cancellationToken = default ) => Task.FromResult( DataSourceFeatureState.Supported );
+		public Task<bool> HasFeature( DataSourceFeature feature, CancellationToken cancellationToken = default ) => Task.FromResult( true );
 	}
 }
