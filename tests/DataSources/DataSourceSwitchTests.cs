@@ -197,7 +197,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 		}
 
 		[Fact]
-		public async Task Generator_InboxHoldsTheAskedCount_AndGrowsByItselfWithAutoAdding()
+		public async Task Generator_InboxHoldsTheAskedCount_AndGrowsByItselfWithAutoAddingUntilDisposed()
 		{
 			var factory = new InboxFactory();
 			using var service = (NotificationInboxService)factory.CreateInbox( new GeneratorDataSourceSession( new GeneratorDataSource( 4, true ) ) );
@@ -208,6 +208,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 			Assert.Equal( 4, service.Inbox.LocalCount );
 
 			Assert.Same( grown.Task, await Task.WhenAny( grown.Task, Task.Delay( TimeSpan.FromSeconds( 30 ) ) ) );
+			var repository = (SampleNotificationRepository)typeof( NotificationInboxService ).GetField( "_Repository", BindingFlags.Instance | BindingFlags.NonPublic ).GetValue( service );
+			service.Dispose();
+			Assert.False( repository.IsAutoAddingNotifications );
 		}
 
 		[Fact]

@@ -214,6 +214,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 
 		public void Dispose()
 		{
+			IsAutoAddingNotifications = false;
 		}
 
 		#endregion
