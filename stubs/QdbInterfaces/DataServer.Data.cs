@@ -1,4 +1,4 @@
-// Stand-in replacement for the data server's data service: parts, characteristics, measurements
+// Stand-in replacement for the data server's data service: parts (the root part from the start), characteristics, measurements
 // with their values and attributes (searched, ordered and limited), configuration and catalogs;
 // and the content of raw data files.
 using System;
@@ -17,7 +17,11 @@ namespace QdbInterfaces
 		private static readonly IComparer<object> ValueComparer = Comparer<object>.Create( ( x, y ) =>
 			x == null ? ( y == null ? 0 : -1 ) : y == null ? 1 : ( (IComparable)x ).CompareTo( y ) );
 
-		private readonly Dictionary<Guid, InspectionPlanBase> _Entities = new Dictionary<Guid, InspectionPlanBase>();
+		/// <summary>The parts and characteristics by uuid; the root part (path /, uuid Guid.Empty) is there from the start.</summary>
+		private readonly Dictionary<Guid, InspectionPlanBase> _Entities = new Dictionary<Guid, InspectionPlanBase>
+		{
+			[ Guid.Empty ] = new InspectionPlanPart { Uuid = Guid.Empty, Path = PathInformation.Root }
+		};
 		private readonly Dictionary<Guid, DataMeasurement> _Measurements = new Dictionary<Guid, DataMeasurement>();
 		private readonly List<Guid> _MeasurementOrder = new List<Guid>();
 		private readonly Dictionary<Guid, Catalog> _Catalogs = new Dictionary<Guid, Catalog>();
@@ -35,7 +39,7 @@ namespace QdbInterfaces
 			{
 				foreach( var entity in entities )
 				{
-					if( entity.Path == null || entity.Path.IsRoot || entity.Path.Type != type )
+					if( entity.Path == null || entity.Path.Type != type )
 						throw new ArgumentException( $"The path '{entity.Path}' is no {type} path." );
 					if( _Entities.ContainsKey( entity.Uuid ) || _Entities.Values.Any( e => e.Path == entity.Path ) )
 						throw new ArgumentException( $"There already is an entity '{entity.Uuid}' or one at '{entity.Path}'." );
@@ -113,7 +117,7 @@ namespace QdbInterfaces
 		{
 			lock( _Lock )
 			{
-				if( !partPath.IsRoot && !_Entities.Values.Any( e => e is InspectionPlanPart && e.Path == partPath ) )
+				if( !_Entities.Values.Any( e => e is InspectionPlanPart && e.Path == partPath ) )
 					return new T[0];
 				return _Entities.Values.OfType<T>().Where( condition ).OrderBy( e => e.Path.ToString(), StringComparer.Ordinal )
 				                .Select( e => (T)Copy( e, selector ) ).ToArray();

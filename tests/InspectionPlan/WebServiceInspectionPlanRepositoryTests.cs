@@ -78,6 +78,18 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 		}
 
 		[Fact]
+		public async Task PartsService_ReadsTheRootAndThenTheTreeOfAPartTwoLevelsDeep()
+		{
+			var session = await StandInData.Feed( _Fixture, _Data );
+			using var service = new InspectionPlanPartsServiceFactory().CreateInspectionPlanService( session );
+
+			await service.ReadPartAndChildrenAsync( PathInformation.Root );
+			await service.ReadTreeAsync( Item( "Sub" ).Path );
+
+			Assert.Equal( new[] { "", "Leaf", "Part X", "Part Y", "Part Z", "Sub" }, service.InspectionPlanItems.Select( i => i.Name ).OrderBy( n => n ) );
+		}
+
+		[Fact]
 		public async Task CharacteristicsOfAPart_FilteredByAttributeConditionsAndName()
 		{
 			var (web, sample) = await Repositories();
