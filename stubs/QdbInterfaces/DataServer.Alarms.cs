@@ -2,6 +2,7 @@
 // alarm rule packages kept as binaries whose definitions and icons are read from their content.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -33,7 +34,7 @@ namespace QdbInterfaces
 				return _AlarmRules.TryGetValue( uuid, out var json ) ? JsonConvert.DeserializeObject<AlarmRuleGetViewModel>( json ) : null;
 		}
 
-		/// <summary>Stores a new rule, owned by the user who sends it.</summary>
+		/// <summary>Stores a new rule, owned by the user who sends it; one sent without a language gets the server's (invariant) culture.</summary>
 		internal void CreateAlarmRule( string user, AlarmRulePostViewModel rule )
 		{
 			lock( _Lock )
@@ -43,7 +44,7 @@ namespace QdbInterfaces
 				_AlarmRules[ rule.Uuid ] = JsonConvert.SerializeObject( new AlarmRuleGetViewModel
 				{
 					Uuid = rule.Uuid, Name = rule.Name, Owner = string.IsNullOrEmpty( user ) ? null : user, PartUuid = rule.PartUuid,
-					RuleUuid = rule.RuleUuid, Status = rule.Status, Language = rule.Language, PropertyConfiguration = rule.PropertyConfiguration
+					RuleUuid = rule.RuleUuid, Status = rule.Status, Language = rule.Language ?? CultureInfo.InvariantCulture.Name, PropertyConfiguration = rule.PropertyConfiguration
 				} );
 			}
 		}

@@ -25,10 +25,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 	{
 		internal static readonly Guid PartA = Guid.NewGuid(), PartB = Guid.NewGuid();
 
-		internal static AlarmRule Rule( Guid part, string name, Guid? uuid = null ) => new AlarmRuleBuilder
+		internal static AlarmRule Rule( Guid part, string name, Guid? uuid = null, string language = "de-DE" ) => new AlarmRuleBuilder
 		{
 			Uuid = uuid ?? Guid.NewGuid(), Name = name, PartUuid = part, RuleUuid = Guid.NewGuid(), Status = AlarmRuleStatus.Active,
-			Language = CultureInfo.GetCultureInfo( "de-DE" ),
+			Language = language == null ? null : CultureInfo.GetCultureInfo( language ),
 			PropertyConfiguration = ImmutableDictionary<string, ValueContainer>.Empty
 				.Add( "count", ValueContainer.Auto( 3 ) )
 				.Add( "filter", new AttributeFilterConditions( new[] { new AttributeFilterCondition( 1001, Operation.Equal, "x" ) } ) )

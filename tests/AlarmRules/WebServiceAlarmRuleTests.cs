@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using QdbInterfaces;
@@ -26,10 +27,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 		}
 
 		[Fact]
-		public async Task AlarmRules_AreWrittenToTheServerAndReadBackAllAndForOnePart()
+		public async Task AlarmRules_AreWrittenToTheServerAndReadBackAllAndForOnePart_OneWithoutLanguageInTheServersCulture()
 		{
 			_Fixture.Server.SetInterfaceVersions( DataServerService.Alarm, new Version( 1, 2 ) );
-			AlarmRule r1 = Rule( PartA, "r1" ), r2 = Rule( PartB, "r2" ), r3 = Rule( PartA, "r3" );
+			AlarmRule r1 = Rule( PartA, "r1" ), r2 = Rule( PartB, "r2", language: null ), r3 = Rule( PartA, "r3" );
 			using( var writer = await ServiceAsync() )
 			{
 				Assert.True( await writer.IsAvailableAsync() );
@@ -46,6 +47,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 				Assert.Equal( ( AlarmRuleStatus.Active, "de-DE" ), ( read.Status, read.Language.Name ) );
 				Assert.Equal( 3L, read.PropertyConfiguration[ "count" ].Value );
 				Assert.Equal( r1.PropertyConfiguration[ "filter" ], read.PropertyConfiguration[ "filter" ] );
+				Assert.Equal( CultureInfo.InvariantCulture, editor.Entries.Single( e => e.AlarmRule.Uuid == r2.Uuid ).AlarmRule.Language );
 
 				editor.UpdateAlarmRule( Rule( PartA, "r1 renamed", r1.Uuid ) );
 				editor.DeleteAlarmRule( r3.Uuid );
