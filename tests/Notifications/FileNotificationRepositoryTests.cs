@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		internal static readonly string Json = $@"[
   {{ ""id"": ""{Second}"", ""created"": ""2024-03-01T08:00:00+00:00"", ""modified"": ""2024-03-01T09:00:00+00:00"",
      ""type"": ""Trend"", ""subject"": ""second"", ""message"": ""m"", ""source"": ""Line 1"", ""priority"": ""Medium"",
-     ""readState"": ""Unread"", ""markState"": ""None"", ""properties"": [], ""partUuids"": [], ""measurementUuids"": [], ""characteristicUuids"": [] }},
+     ""readState"": ""Unread"", ""markState"": ""None"", ""properties"": [ {{ ""key"": ""when"", ""dataType"": ""DateTime"", ""value"": null }} ], ""partUuids"": [], ""measurementUuids"": [], ""characteristicUuids"": [] }},
   {{ ""id"": ""{First}"", ""created"": ""2024-03-02T08:00:00+01:00"", ""modified"": ""2024-03-02T09:00:00+01:00"",
      ""alarmRuleUuid"": ""{Part}"", ""type"": ""LimitUsage"", ""subject"": ""first"", ""message"": ""m"", ""source"": ""Line 2"", ""priority"": ""High"",
      ""readState"": ""Unread"", ""markState"": ""Marked"",
@@ -65,6 +65,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 			Assert.Equal( new[] { First }, firstPage.Select( n => n.Uuid ) );
 			var rest = await repository.GetNotificationsAsync( First, null, CancellationToken.None );
 			Assert.Equal( new[] { Second, Third }, rest.Select( n => n.Uuid ) );
+			Assert.Equal( default( DateTimeOffset ), rest[ 0 ].Properties.Single().Value );
 
 			var first = firstPage[ 0 ];
 			Assert.Equal( new DateTimeOffset( 2024, 3, 2, 8, 0, 0, TimeSpan.FromHours( 1 ) ), first.Created );

@@ -299,8 +299,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
                     break;
                 case NotificationService.NotificationPropertyDataType.Int:
                     // The value is always read as a string and converted with invariant culture,
-                    // so "1.5" parses the same on every machine; a null value converts to 0, 0.0 or
-                    // false instead of throwing (a null date throws).
+                    // so "1.5" parses the same on every machine; a null value converts to 0, 0.0,
+                    // false or DateTimeOffset.MinValue instead of throwing.
                     objectValue = Convert.ToInt32(value, CultureInfo.InvariantCulture);
                     break;
                 case NotificationService.NotificationPropertyDataType.Double:
@@ -308,7 +308,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
                     break;
                 case NotificationService.NotificationPropertyDataType.DateTime:
                     // A DateTimeOffset, as the mapping path and the writer use.
-                    objectValue = DateTimeOffset.Parse(value, CultureInfo.InvariantCulture);
+                    objectValue = value == null ? default(DateTimeOffset) : DateTimeOffset.Parse(value, CultureInfo.InvariantCulture);
                     break;
                 case NotificationService.NotificationPropertyDataType.Bool:
                     objectValue = Convert.ToBoolean(value, CultureInfo.InvariantCulture);
