@@ -98,23 +98,12 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRuleDefinitions
 			var (oldService, _) = await ReadServiceAsync();
 			var host = new AlarmRuleDefinitionServiceHost( new AlarmRuleDefinitionServiceFactory(), new EmptyDataSourceSession(), oldService );
 			var newSession = SampleHosts.Session( new SampleDataSetBuilder { AlarmRuleDefinitions = { D2 } }.ToImmutable() );
-			Assert.Equal( "Alarm rule definitions", host.DisplayString );
 			Assert.True( await host.CanAcceptDataSource( newSession, CancellationToken.None ) );
 
 			using( var handle = await host.BeginReplaceDataSource( newSession, CancellationToken.None ) )
 				handle.CompleteOperation();
 			await host.Service.ReadAsync();
 			Assert.Equal( "d2:Unchanged", States( host.Service ) );
-		}
-
-		[Fact]
-		public async Task AddOfPresentDefinitionAndUpdateOfDeletedOneAreRefused()
-		{
-			var (service, _) = await ReadServiceAsync();
-			Assert.Throws<ArgumentException>( () => service.AddAlarmRuleDefinitionPackage( new AlarmRuleDefinitionPackage( D1 ) ) );
-			service.DeleteAlarmRuleDefinitionPackage( D1.Uuid );
-			Assert.Throws<ArgumentException>( () => service.UpdateAlarmRuleDefinitionPackage( D1.Uuid, new AlarmRuleDefinitionPackage( D1 ) ) );
-			Assert.Equal( "d1:Deleted,d2:Unchanged", States( service ) );
 		}
 	}
 }

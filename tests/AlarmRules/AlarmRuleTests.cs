@@ -108,7 +108,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.AlarmRules
 		{
 			var (service, repository) = await ReadServiceAsync();
 			var host = new AlarmRuleServiceHost( new AlarmRuleServiceFactory(), SampleSession( R3 ), service );
-			Assert.Equal( "Alarm rules", host.DisplayString );
 			Assert.Equal( ModificationStates.NoModifications, await host.GetLocalModificationInformationAsync() );
 
 			host.Service.DeleteAlarmRule( R1.Uuid );

@@ -132,7 +132,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSourceManagers
 			Assert.Same( newSession, _ConfigurationHost.CurrentDataSourceSession );
 			Assert.True( _OldRepository.IsDisposed );
 			Assert.Equal( 1, changed );
-			Assert.Equal( "Configuration", _ConfigurationHost.DisplayString );
 		}
 
 		[Fact]

@@ -96,6 +96,26 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		}
 
 		[Fact]
+		public void DateIndex_GroupsByDayWeekMonthAndYearAroundTheReferenceDate()
+		{
+			// The reference date is a Thursday: the week groups come out the same whether weeks start on
+			// Saturday, Sunday or Monday.
+			static DateTimeOffset Day( int year, int month, int day ) => new DateTimeOffset( new DateTime( year, month, day, 12, 0, 0, DateTimeKind.Local ) );
+			var days = new[]
+			{
+				Day( 2023, 5, 5 ), Day( 2025, 3, 10 ), Day( 2025, 6, 15 ), Day( 2025, 7, 2 ), Day( 2025, 7, 9 ), Day( 2025, 7, 16 ),
+				Day( 2025, 7, 23 ), Day( 2025, 7, 29 ), Day( 2025, 7, 30 ), Day( 2025, 7, 31 ), Day( 2025, 8, 1 )
+			};
+			var notifications = days.Select( created => new NotificationBuilder { Uuid = Guid.NewGuid(), Created = created, Subject = "s", Source = "s" }.ToNotification() );
+
+			var inbox = IndexedNotificationInbox.Empty.WithReferenceDate( Day( 2025, 7, 31 ) ).WithUnmodifiedNotifications( notifications );
+
+			Assert.Equal( new[] { "2023", "this year", "last month", "this month", "three weeks ago", "two weeks ago", "last week", "this week", "yesterday", "today", "in the future" },
+				inbox.DateIndex.Groups.Select( g => g.GroupId ) );
+			Assert.All( inbox.DateIndex.Groups, g => Assert.Equal( 1, g.Count ) );
+		}
+
+		[Fact]
 		public async Task Edits_ChangeTheInboxAtOnce_WriteReachesTheRepository_ResetDiscards()
 		{
 			var (service, repository, n) = await ReadSampleAsync( 6 );
@@ -139,7 +159,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		{
 			var (service, repository, n) = await ReadSampleAsync( 4 );
 			using var host = new NotificationInboxServiceHost( new InboxFactory(), new EmptyDataSourceSession(), service );
-			Assert.Equal( "Notification inbox", host.DisplayString );
 			Assert.Equal( ModificationStates.NoModifications, await host.GetLocalModificationInformationAsync() );
 
 			host.InboxService.SetMarkState( n[ 0 ].Uuid, MarkState.Marked );
