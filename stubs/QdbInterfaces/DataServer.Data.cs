@@ -1,6 +1,6 @@
-// Stand-in replacement for the data server's data service: parts (the root part from the start), characteristics, measurements
-// with their values and attributes (searched, ordered and limited), configuration and catalogs;
-// and the content of raw data files.
+// Stand-in replacement for the data server's data service: parts (the root part from the start),
+// characteristics, measurements with their values and attributes (searched, ordered and limited),
+// configuration and catalogs; and the content of raw data files.
 using System;
 using System.Collections.Generic;
 using System.Linq;
