@@ -223,6 +223,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.DataSources
 
 			Assert.IsType<ManualQualityDatabase>( model.QualityDatabase );
 			Assert.Null( await factory.CreateAsync( new EmptyDataSourceSession() ) );
+			Assert.Null( await factory.CreateAsync( SampleHosts.Session( SampleHosts.DataSet( "Example" ) ) ) );
 		}
 	}
 }

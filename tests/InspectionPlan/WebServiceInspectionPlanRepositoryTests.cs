@@ -103,6 +103,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.InspectionPlan
 				Assert.NotEmpty( expected );
 				Assert.Equal( expected, Sorted( await web.GetCharacteristicsAsync( partY, filter, name, 1, true ) ) );
 			}
+
+			// Without attributes asked for, the conditions still see them; the items come back without.
+			var matching = Sorted( await sample.GetCharacteristicsAsync( partY, abbreviation, "", 1, true ) ).ToList();
+			var read = Sorted( await web.GetCharacteristicsAsync( partY, abbreviation, "", 1, false ) ).ToList();
+			Assert.NotEmpty( matching );
+			Assert.Equal( matching.Select( i => i.Uuid ), read.Select( i => i.Uuid ) );
+			Assert.All( read, i => Assert.Empty( i.EntityAttributes ) );
 		}
 	}
 }

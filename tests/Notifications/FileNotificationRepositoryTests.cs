@@ -93,6 +93,26 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		}
 
 		[Fact]
+		public async Task ConcurrentUpdatesAndDeletesKeepEveryChange()
+		{
+			using var repository = new FileNotificationRepository( _File );
+			var added = InboxTests.CreateNotifications( 40 );
+
+			// Two callers on threads of their own, each writing its half one notification at a time;
+			// the second also deletes one.
+			await Task.WhenAll( added.Chunk( 20 ).Select( ( half, caller ) => Task.Factory.StartNew( () =>
+			{
+				foreach( var notification in half )
+					repository.UpdateNotificationsAsync( ImmutableList.Create( notification ), CancellationToken.None ).GetAwaiter().GetResult();
+				if( caller == 1 )
+					repository.DeleteNotificationsAsync( new[] { Third }, CancellationToken.None ).GetAwaiter().GetResult();
+			}, TaskCreationOptions.LongRunning ) ) );
+
+			var read = await repository.GetNotificationsAsync( null, null, CancellationToken.None );
+			Assert.Equal( added.Select( n => n.Uuid ).Append( First ).Append( Second ).OrderBy( u => u ), read.Select( n => n.Uuid ).OrderBy( u => u ) );
+		}
+
+		[Fact]
 		public async Task RaisesChangedWhenTheFileChangesOnDisk()
 		{
 			using var repository = new FileNotificationRepository( _File );

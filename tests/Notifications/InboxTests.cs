@@ -116,6 +116,23 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Tests.Notifications
 		}
 
 		[Fact]
+		public void Index_CompletesOverAnEmptyInbox_AndRemovesANotificationThatLeftItsFilter()
+		{
+			var token = new object();
+			var builder = IndexedNotificationInbox.Empty.ToBuilder();
+			builder.CreateCustomIndex( token, InboxIndex.Criteria.SortUnreadByDate );
+			Assert.True( builder.ToInbox().CompleteIndexConstruction( token ).TryGetIndex( token, out var completed ) );
+			Assert.True( completed.IsComplete );
+
+			var notification = CreateNotifications( 1 )[ 0 ];
+			var index = completed.Add( notification );
+			Assert.Single( index.Groups );
+			var removed = index.Remove( notification.WithReadState( ReadState.Read ) );
+			Assert.Empty( removed.Notifications );
+			Assert.Empty( removed.Groups );
+		}
+
+		[Fact]
 		public async Task Edits_ChangeTheInboxAtOnce_WriteReachesTheRepository_ResetDiscards()
 		{
 			var (service, repository, n) = await ReadSampleAsync( 6 );

@@ -115,10 +115,15 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRules
 		{
 			if( alarmRule == null ) throw new ArgumentNullException( nameof( alarmRule ) );
 
-			// Unknown rules are ignored, not added. The part index is left as is, so changing a
-			// rule's PartUuid here leaves it listed under its old part.
-			if( _AlarmRules.ContainsKey( alarmRule.Uuid ) )
+			// Unknown rules are ignored, not added. A rule whose PartUuid changed is moved from its
+			// old part's list to the new part's list.
+			if( _AlarmRules.TryGetValue( alarmRule.Uuid, out AlarmRule oldAlarmRule ) )
 			{
+				if( oldAlarmRule.PartUuid != alarmRule.PartUuid )
+				{
+					DeleteAlarmRuleAsync( alarmRule.Uuid );
+					return AddAlarmRuleAsync( alarmRule );
+				}
 				_AlarmRules = _AlarmRules.SetItem( alarmRule.Uuid, alarmRule );
 			}
 			return Task.FromResult( true );

@@ -222,13 +222,16 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPla
 				throw new ArgumentNullException( nameof( nameFilter ) );
 			}
 
-			IEnumerable<InspectionPlanCharacteristic> characteristics = await _DataServiceRestClient.GetCharacteristics( partPath, depth, GetAttributeSelector( fetchAttributes ), false, cancellationToken ).ConfigureAwait( false );
+			// The attribute conditions are evaluated on the attributes, so these are fetched for
+			// the filter even when the caller does not want them, and dropped after filtering.
+			Boolean withAttributes = fetchAttributes || attributeFilter.Any();
+			IEnumerable<InspectionPlanCharacteristic> characteristics = await _DataServiceRestClient.GetCharacteristics( partPath, depth, GetAttributeSelector( withAttributes ), false, cancellationToken ).ConfigureAwait( false );
 			// The configuration is fetched even when attributes are not requested, because the
 			// characteristic filter built below needs it as well as the attribute mapping.
 			Configuration inspectionPlanConfig = await _DataServiceRestClient.GetConfiguration( cancellationToken ).ConfigureAwait( false );
 
 			IEnumerable<InspectionPlanItem> items;
-			if( fetchAttributes )
+			if( withAttributes )
 			{
 				// Select is lazy, so the mapping runs when the filter or ToImmutableList
 				// enumerates the sequence, not here.
@@ -249,6 +252,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPla
 				CharacteristicFilter characteristicsFilter = new CharacteristicFilter( attributeFilter, nameFilter, inspectionPlanConfig, catalogs );
 
 				items = characteristicsFilter.Apply( items );
+			}
+
+			if( withAttributes && !fetchAttributes )
+			{
+				items = items.Select( p => new InspectionPlanItem( p.Uuid, p.Path ) );
 			}
 
 			return items.ToImmutableList();

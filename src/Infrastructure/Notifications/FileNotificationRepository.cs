@@ -19,6 +19,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 	{
 		private ReactiveWatcher _FileWatcher;
 		private bool _Disposed;
+		// Updates and deletes read, change and rewrite the whole file; one at a time, so that
+		// none overwrites the changes of another.
+		private readonly object _WriteLock = new object();
 
 		public FileNotificationRepository(string fileName)
 		{
@@ -169,6 +172,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 
 		public Task UpdateNotificationsAsync(ImmutableList<Notification> notifications, CancellationToken cancellationToken)
 		{
+			lock (_WriteLock)
 			try
 			{
 				// The file must already exist: opening it with FileMode.Open throws, which makes a
@@ -207,6 +211,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 
 		public Task DeleteNotificationsAsync(IEnumerable<Guid> notificationUuids, CancellationToken cancellationToken)
 		{
+			lock (_WriteLock)
 			try
 			{
 				var nullableDictionary = LoadNotifications(FileName);

@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 		{
 			// Checked once per iteration, so stopping takes effect at most one sleep plus one add
 			// later.
-			while (_Thread != null)
+			while (_Thread == Thread.CurrentThread)
 			{
 				Thread.Sleep(6000);
 

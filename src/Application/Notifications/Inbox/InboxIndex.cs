@@ -151,9 +151,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
 				if (notification == null)
 					throw new ArgumentNullException(nameof(notification));
 
-				// The same fit test as Add is applied, so a notification that changed state and no
-				// longer matches the filter is not removed by this call.
-				if (!FitsIndex(notification))
+				// Only the construction point is checked, not the criteria, so a notification that
+				// changed state and no longer matches the filter is still removed by this call.
+				if (!HasConstructionReached(notification))
 					return;
 
 				if (!_Notifications.Remove(notification))
@@ -563,8 +563,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
 			public void CompleteConstruction(ImmutableSortedSet<Notification> notifications)
 			{
 				// Using the full count as the step size finishes the build in one call. An empty
-				// set is still marked complete before the step size is checked.
-				RunConstructionStep(notifications, notifications.Count);
+				// set takes a step of one, which marks the index complete.
+				RunConstructionStep(notifications, Math.Max(notifications.Count, 1));
 			}
 		}
 
@@ -750,7 +750,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
 		/// <returns>
 		/// A <see cref="InboxIndex"/> with all previous contents except for the supplied notification.
 		/// <para/>
-		/// Unless <see cref="Criteria"/> match, this index will be unchanged.
+		/// Unless the index holds it, this index will be unchanged.
 		/// </returns>
 		public InboxIndex Remove(Notification notification)
 		{
@@ -768,7 +768,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
 		/// <returns>
 		/// A <see cref="InboxIndex"/> with all previous contents except for the supplied notifications.
 		/// <para/>
-		/// Unless <see cref="Criteria"/> match, this index will be unchanged.
+		/// Unless the index holds them, this index will be unchanged.
 		/// </returns>
 		public InboxIndex RemoveRange(IEnumerable<Notification> notifications)
 		{

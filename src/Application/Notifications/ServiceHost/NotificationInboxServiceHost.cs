@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Se
       }
 
       // Only sessions that offer the Notifications feature are accepted.
-      return dataSourceSession.HasFeature(DataSourceFeature.Notifications, default);
+      return dataSourceSession.HasFeature(DataSourceFeature.Notifications, cancellationToken);
     }
 
     /// <inheritdoc />

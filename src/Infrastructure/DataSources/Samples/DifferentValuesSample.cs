@@ -157,7 +157,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 
 		/// <summary>
 		/// Returns between one and three distinct parts. With five parts, maxValue is 4, so count
-		/// and each index fall in 0..3.
+		/// falls in 0..3 and each index in 0..4.
 		/// </summary>
 		private List<InspectionPlanItem> GetRandomParts()
 		{
@@ -167,7 +167,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			var parts = new List<InspectionPlanItem>( count );
 			for( int i = 0; i < count; i++ )
 			{
-				var index = this._Random.Next() % maxValue;
+				var index = this._Random.Next() % this._Parts.Count;
 				var part = this._Parts[index];
 				// Repeated draws are skipped, so the list can be shorter than count.
 				if( !parts.Contains( part ) )
@@ -201,7 +201,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				if( this._Characteristics.TryGetValue( part, out var chars ) )
 				{
 					var charList = chars.ToList();
-					var index = charList.Count == 1 ? 0 : this._Random.Next() % ( charList.Count - 1 );
+					var index = charList.Count == 1 ? 0 : this._Random.Next() % charList.Count;
 					var characteristic = charList[index];
 
 					characteristics.Add( characteristic );

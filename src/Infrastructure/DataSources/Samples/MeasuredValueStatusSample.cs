@@ -39,14 +39,12 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				new MeasuredValue(otherCharacteristic.Uuid, 0.2))
 				.ToImmutable();
 
-			// Filler is requested twice on each side (20 and then 5) around measurement2 and
-			// measurement3; all four batches are added to the data set.
+			// Filler is requested once on each side (20 each) around measurement2 and
+			// measurement3, so no two measurements share a time.
 			var measurements =
 				new[] { measurement1OfCharacteristicWithRedValue, measurement2, measurement3 }
 					.Concat(SampleDataFactory.CreateMeasurementsBefore(measurement2, 20, characteristic, otherCharacteristic))
-					.Concat(SampleDataFactory.CreateMeasurementsAfter(measurement3, 20, characteristic, otherCharacteristic))
-					.Concat(SampleDataFactory.CreateMeasurementsBefore(measurement2, 5, characteristic, otherCharacteristic))
-					.Concat(SampleDataFactory.CreateMeasurementsAfter(measurement3, 5, characteristic, otherCharacteristic));
+					.Concat(SampleDataFactory.CreateMeasurementsAfter(measurement3, 20, characteristic, otherCharacteristic));
 
 			var messageDate = measurement1OfCharacteristicWithRedValue.Created;
 			// Date and time come from builder.Culture, so the text matches the

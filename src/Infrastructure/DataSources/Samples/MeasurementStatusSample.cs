@@ -219,7 +219,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				Type = "MeasurementStatus",
 				Priority = AlarmService.Priority.High,
 				PartUuids = new[] { part.Uuid }.ToImmutableList(),
-				CharacteristicUuids = new[] { char3.Uuid, char4.Uuid, char5.Uuid, char6.Uuid }.ToImmutableList(),
+				CharacteristicUuids = new[] { char4.Uuid, char5.Uuid, char6.Uuid }.ToImmutableList(),
 				MeasurementUuids = new[] { measurement.Uuid }.ToImmutableList(),
 				Properties = properties.ToImmutableList(),
 			}.ToNotification();

@@ -148,8 +148,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
       /// <param name="builder">The sample data set builder.</param>
       private static void AddSampleForSimpleTrend(SampleDataSetBuilder builder)
       {
-         // This part's notification covers the trend plus the fill-up values, because it lists
-         // every entry in the shared collection.
+         // This part's notification covers the trend alone; the fill-up values are stored but
+         // not listed.
          var part = SampleDataFactory.CreatePart("PartA");
          var anyCharacteristic = SampleDataFactory.CreateCharacteristic(part, "T", -0.75, 0.75);
          var characteristic = SampleDataFactory.CreateCharacteristic(part, "S", -0.5, 0.5);
@@ -173,6 +173,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
          // entries are no longer the trend's endpoints.
          var firstMeasurement = parameters.FirstMeasurement;
          var lastMeasurement = parameters.LastMeasurement;
+         var trendMeasurements = measurements.ToList();
 
          // Add values before and after the trend
          parameters.MeasurementCollection.AddRange(
@@ -181,8 +182,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                20,
                new[] { anyCharacteristic, characteristic }));
 
-         // These values are added to the same list that later supplies the notification's
-         // measurement ids and count, so the notification covers 6 + 20 + 20 entries.
          parameters.MeasurementCollection.AddRange(
             SampleDataFactory.CreateMeasurementsAfter(
                lastMeasurement,
@@ -195,7 +194,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
          // The dates are shown in local time with the culture's short date pattern, so the text
          // depends on the machine's time zone and builder.Culture.
          description = "In the period from " + firstDate.ToLocalTime().ToString("d", builder.Culture) + " until "
-                       + string.Format("{0}, {1} ", lastDate.ToLocalTime().ToString("d", builder.Culture), measurements.Count) + "measured values of characteristic '"
+                       + string.Format("{0}, {1} ", lastDate.ToLocalTime().ToString("d", builder.Culture), trendMeasurements.Count) + "measured values of characteristic '"
                        + characteristic.Name + "' were notable." + Environment.NewLine + Environment.NewLine +
                        "The measured values created an ascending trend.";
 
@@ -215,7 +214,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                                            CharacteristicUuids = ImmutableList.ToImmutableList(new[] { characteristic.Uuid }),
                                            MeasurementUuids =
                                               ImmutableList.ToImmutableList(
-                                                 measurements.Select(m => m.Uuid)),
+                                                 trendMeasurements.Select(m => m.Uuid)),
                                            Properties = ImmutableList.ToImmutableList(properties)
                                         }.ToNotification();
 
@@ -254,6 +253,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 
          var firstMeasurement = parameters.FirstMeasurement;
          var lastMeasurement = parameters.LastMeasurement;
+         var trendMeasurements = measurements.ToList();
 
          // Add values before and after the trend
          parameters.MeasurementCollection.AddRange(
@@ -262,7 +262,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                20,
                new[] { characteristic, anyCharacteristic }));
 
-         // The notification count again includes the fill-up values, 35 + 20 + 20 in all.
          parameters.MeasurementCollection.AddRange(
             SampleDataFactory.CreateMeasurementsAfter(
                lastMeasurement,
@@ -273,7 +272,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
          var firstDate = firstMeasurement.Created;
          var lastDate = lastMeasurement.Created;
          description = "In the period from " + firstDate.ToLocalTime().ToString("d", builder.Culture) + " until "
-                       + string.Format("{0}, {1} ", lastDate.ToLocalTime().ToString("d", builder.Culture), measurements.Count) + "measured values of characteristic '"
+                       + string.Format("{0}, {1} ", lastDate.ToLocalTime().ToString("d", builder.Culture), trendMeasurements.Count) + "measured values of characteristic '"
                        + characteristic.Name + "' were notable." + Environment.NewLine + Environment.NewLine +
                        "The measured values created an ascending trend.";
 
@@ -291,7 +290,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                                            CharacteristicUuids = ImmutableList.ToImmutableList(new[] { characteristic.Uuid }),
                                            MeasurementUuids =
                                               ImmutableList.ToImmutableList(
-                                                 measurements.Select(m => m.Uuid)),
+                                                 trendMeasurements.Select(m => m.Uuid)),
                                            Properties = ImmutableList.ToImmutableList(properties)
                                         }.ToNotification();
 

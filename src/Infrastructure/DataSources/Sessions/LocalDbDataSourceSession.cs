@@ -45,15 +45,15 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			}
 			catch( InvalidOperationException e )
 			{
-				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist.", e );
+				throw new DataSourceException( $"'{LocalDbDataSource.Connection.DatabaseUrl}' is not a valid file path.", e );
 			}
 			catch( UriFormatException e )
 			{
-				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist.", e );
+				throw new DataSourceException( $"'{LocalDbDataSource.Connection.DatabaseUrl}' is not a valid file path.", e );
 			}
 			catch( IOException e )
 			{
-				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' does not exist.", e );
+				throw new DataSourceException( $"File '{LocalDbDataSource.Connection.DatabaseUrl}' cannot be read.", e );
 			}
 		}
 

@@ -120,15 +120,12 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			ActiveCredential = null;
 		}
 
-        /// <summary>
-        /// The refresh token argument is not forwarded; the wrapped handler always receives null.
-        /// </summary>
         public OAuthTokenCredential OAuthRequest( Uri uri, string refreshToken = null )
         {
             if( ActiveCredential is OAuthTokenCredential oAuthTokenCredential )
                 return oAuthTokenCredential;
 
-            var credential = _LoginRequestHandler.OAuthRequest( uri, null );
+            var credential = _LoginRequestHandler.OAuthRequest( uri, refreshToken );
             if( credential != null )
                 ActiveCredential = credential;
 
@@ -140,7 +137,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
             if ( ActiveCredential is OAuthTokenCredential oAuthTokenCredential )
                 return oAuthTokenCredential;
 
-            var credential = await _LoginRequestHandler.OAuthRequestAsync( uri, null );
+            var credential = await _LoginRequestHandler.OAuthRequestAsync( uri, refreshToken );
             if( credential != null )
                 ActiveCredential = credential;
 

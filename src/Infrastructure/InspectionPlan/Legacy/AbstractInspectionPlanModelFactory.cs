@@ -25,6 +25,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.InspectionPla
                 return null;
             if (session is LocalDbDataSourceSession)
                 return null;
+            if (session is SampleDataSourceSession)
+                return null;
             // The model reuses the session's existing REST clients instead of opening its own
             // database connection.
             if (session is WebServiceDataSourceSession webSession)
