@@ -201,7 +201,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				if( this._Characteristics.TryGetValue( part, out var chars ) )
 				{
 					var charList = chars.ToList();
-					var index = charList.Count == 1 ? 0 : this._Random.Next() % charList.Count;
+					var index = this._Random.Next() % charList.Count;
 					var characteristic = charList[index];
 
 					characteristics.Add( characteristic );
