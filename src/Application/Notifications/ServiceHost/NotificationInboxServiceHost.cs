@@ -102,18 +102,18 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Se
     }
 
     private class ChangeDataSourceCompletionHandle : CompletionHandleBase {
-      private readonly NotificationInboxServiceHost _ServiceServiceHost;
+      private readonly NotificationInboxServiceHost _ServiceHost;
       private readonly IDataSourceSession _DataSourceSession;
       private readonly INotificationInboxService _NewInboxService;
 
-      public ChangeDataSourceCompletionHandle(NotificationInboxServiceHost serviceServiceHost, IDataSourceSession dataSourceSession, INotificationInboxService newInboxService) {
-        _ServiceServiceHost = serviceServiceHost ?? throw new ArgumentNullException(nameof(serviceServiceHost));
+      public ChangeDataSourceCompletionHandle(NotificationInboxServiceHost serviceHost, IDataSourceSession dataSourceSession, INotificationInboxService newInboxService) {
+        _ServiceHost = serviceHost ?? throw new ArgumentNullException(nameof(serviceHost));
         _DataSourceSession = dataSourceSession ?? throw new ArgumentNullException(nameof(dataSourceSession));
         _NewInboxService = newInboxService ?? throw new ArgumentNullException(nameof(newInboxService));
       }
 
       protected override void DoCompleteOperation() {
-        _ServiceServiceHost.ApplyNewDataSource(_DataSourceSession, _NewInboxService);
+        _ServiceHost.ApplyNewDataSource(_DataSourceSession, _NewInboxService);
       }
 
       protected override void DoAbortOperation() {
