@@ -173,7 +173,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
                 var customIndices = customIndicesBuilder.ToImmutable();
 
                 var dateIndex       = _DateIndex.ToInboxIndex();
-                var categoryIndex   = _SourceIndex.ToInboxIndex();
+                var sourceIndex     = _SourceIndex.ToInboxIndex();
                 var priorityIndex   = _PriorityIndex.ToInboxIndex();
 
                 // ToInbox hands back the original instance when nothing changed, so callers can
@@ -184,7 +184,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
                 if(_Origin != null && ReferenceEquals(master, _Origin.Master) &&
                                       ReferenceDate == _Origin.ReferenceDate &&
                                       ReferenceEquals(dateIndex, _Origin.DateIndex) &&
-                                      ReferenceEquals(categoryIndex, _Origin.SourceIndex) &&
+                                      ReferenceEquals(sourceIndex, _Origin.SourceIndex) &&
                                       ReferenceEquals(priorityIndex, _Origin.PriorityIndex) &&
                                       customIndices.DictionaryEquals(_Origin.CustomIndices) &&
                                       ReferenceEquals(NotificationComparer, _Origin._NotificationComparer) &&
@@ -196,7 +196,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
                 return new IndexedNotificationInbox(master,
                                                     ReferenceDate,
                                                     dateIndex,
-                                                    categoryIndex,
+                                                    sourceIndex,
                                                     priorityIndex,
                                                     customIndices,
                                                     NotificationComparer,
@@ -712,7 +712,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
         public static readonly IndexedNotificationInbox Empty             = new IndexedNotificationInbox(master:            ImmutableDictionary<Guid, InboxEntry>.Empty,
                                                                                                          referenceDate:     Defaults.DefaultReferenceDate,
                                                                                                          dateIndex:         InboxIndex.Empty.WithCriteria(InboxIndex.Criteria.SortAllByDate),
-                                                                                                         categoryIndex:     InboxIndex.Empty.WithCriteria(InboxIndex.Criteria.SortAllBySource),
+                                                                                                         sourceIndex:       InboxIndex.Empty.WithCriteria(InboxIndex.Criteria.SortAllBySource),
                                                                                                          priorityIndex:     InboxIndex.Empty.WithCriteria(InboxIndex.Criteria.SortAllByPriority),
                                                                                                          customIndices:     ImmutableDictionary<Object, InboxIndex>.Empty,
                                                                                                          defaultComparer:   NotificationComparer.Instance,
@@ -723,7 +723,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
         private IndexedNotificationInbox(ImmutableDictionary<Guid, InboxEntry> master,
                                          DateTimeOffset referenceDate,
                                          InboxIndex dateIndex,
-                                         InboxIndex categoryIndex,
+                                         InboxIndex sourceIndex,
                                          InboxIndex priorityIndex,
                                          ImmutableDictionary<object, InboxIndex> customIndices,
                                          INotificationComparer defaultComparer,
@@ -738,7 +738,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
 
             Master      = master ?? throw new ArgumentNullException(nameof(master));
             DateIndex          = dateIndex;
-            SourceIndex        = categoryIndex;
+            SourceIndex        = sourceIndex;
             PriorityIndex      = priorityIndex;
             CustomIndices      = customIndices;
             _CurrentCustomIndex = currentCustomIndex;
