@@ -168,9 +168,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Da
 			{
 				return CultureInfo.GetCultureInfo( parameterValue );
 			}
-			catch( CultureNotFoundException foundException )
+			catch( CultureNotFoundException exception )
 			{
-				Log.Warn( $"Given language {parameterValue} in notification {notification.Uuid} could not be parsed to CultureInfo", foundException );
+				Log.Warn( $"Given language {parameterValue} in notification {notification.Uuid} could not be parsed to CultureInfo", exception );
 				return CultureInfo.InvariantCulture;
 			}
 		}
