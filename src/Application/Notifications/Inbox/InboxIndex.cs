@@ -215,7 +215,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.In
 			/// <param name="unfilteredNotifications">May contain any <see cref="Notification"/> regardless of <see cref="IndexCriteria"/>,
 			/// but they must be ordered by <see cref="Criteria.GroupSort"/>. Extraneous notifications will be skipped.</param>
 			/// <param name="stepSize">Number of <see cref="Notification"/> elements to take from unfilteredNotifications.</param>
-			public void RunConstructionStep(ImmutableSortedSet<Notification> unfilteredNotifications, int stepSize = 1000)
+			public void RunConstructionStep(ImmutableSortedSet<Notification> unfilteredNotifications, int stepSize = IndexedNotificationInbox.DefaultConstructionStep)
 			{
 				if (stepSize <= 0)
 					throw new ArgumentOutOfRangeException(nameof(stepSize));

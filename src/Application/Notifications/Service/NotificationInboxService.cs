@@ -397,7 +397,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Se
 
             // Work runs in bounded steps so that each swap stays short and other updates can land
             // between steps. The loop keeps going while a step still changes the inbox.
-            if (_ParentService.UpdateInboxInterlocked(inbox => inbox.RunConstructionStep(1000))) {
+            if (_ParentService.UpdateInboxInterlocked(inbox => inbox.RunConstructionStep(IndexedNotificationInbox.DefaultConstructionStep))) {
               // The inbox has actually changed.
               _ParentService.RaiseNotificationsChanged();
             } else {
