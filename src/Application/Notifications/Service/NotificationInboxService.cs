@@ -253,7 +253,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Notifications.Se
 
     /// <inheritdoc />
     public bool Delete(System.Collections.Generic.IEnumerable<Guid> notificationIDs) {
-      if (!UpdateInboxInterlocked(data => data.RemoveLocalNotifications(notificationIDs))) {
+      if (!UpdateInboxInterlocked(inbox => inbox.RemoveLocalNotifications(notificationIDs))) {
         return false;
       }
 
