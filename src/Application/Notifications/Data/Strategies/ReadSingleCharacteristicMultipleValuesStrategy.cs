@@ -136,12 +136,12 @@ public class ReadSingleCharacteristicMultipleValuesStrategy : IReadNotificationD
     /// </summary>
     private static bool TryGetCharacteristic(NotificationDataBuilder builder, out Common.Domain.Immutable.Core.InspectionPlan.InspectionPlanItem characteristic)
     {
-        if (builder.Notification == null!)
-            throw new ArgumentException($"The notification should be set.");
-        if (builder.InspectionPlanItems == null!)
-            throw new ArgumentException($"The inspection plan items list should be initialized.");
-        if (builder.Notification.CharacteristicUuids == null!)
-            throw new ArgumentException($"There should be at least one characteristic.");
+        if (builder.Notification == null)
+            throw new ArgumentException("The notification should be set.");
+        if (builder.InspectionPlanItems == null)
+            throw new ArgumentException("The inspection plan items list should be initialized.");
+        if (builder.Notification.CharacteristicUuids == null)
+            throw new ArgumentException("There should be at least one characteristic.");
 
         // Throws unless the notification names exactly one characteristic.
         var characteristicId = builder.Notification.CharacteristicUuids.Single();
