@@ -44,7 +44,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.LocalModificatio
 				// A host is reported if any of the requested state flags is set; passing no flags
 				// returns an empty list.
 				if ((state & statesToCheck) != default(ModificationStates))
-					modifiedHosts.Add((IServiceHost)modifiableHost);
+					modifiedHosts.Add(modifiableHost);
 			}
 
 			return modifiedHosts;
