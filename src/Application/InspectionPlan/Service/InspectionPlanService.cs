@@ -115,12 +115,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
 		#region IDisposable Members
 
 		/// <summary>
-		/// The service owns the repository and disposes it; the cast throws InvalidCastException if
-		/// the injected repository does not implement IDisposable.
+		/// The service owns the repository and disposes it.
 		/// </summary>
 		public void Dispose()
 		{
-			( (IDisposable)_InspectionPlanRepository ).Dispose();
+			_InspectionPlanRepository.Dispose();
 		}
 
 		#endregion
