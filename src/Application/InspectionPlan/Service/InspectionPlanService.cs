@@ -96,18 +96,18 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
 		{
 			// A depth of ushort.MaxValue (65535) asks for characteristics at every level below the
 			// part, not only its direct children.
-			IImmutableList<InspectionPlanItem> parts = await _InspectionPlanRepository.GetCharacteristicsAsync( partPath, ushort.MaxValue, true, cancellationToken ).ConfigureAwait( false );
+			IImmutableList<InspectionPlanItem> characteristics = await _InspectionPlanRepository.GetCharacteristicsAsync( partPath, ushort.MaxValue, true, cancellationToken ).ConfigureAwait( false );
 
-			return InspectionPlanItemCollection.Empty.SetItemRange( parts );
+			return InspectionPlanItemCollection.Empty.SetItemRange( characteristics );
 		}
 
 		public async Task<InspectionPlanItemCollection> GetCharacteristicsAsync( PathInformation partPath, AttributeFilterConditions? attributeFilter, string? nameFilter, CancellationToken cancellationToken = default )
 		{
 			// Null filters are handed to the repository unchanged; the depth is unlimited, as in
 			// the unfiltered overload.
-			IImmutableList<InspectionPlanItem> parts = await _InspectionPlanRepository.GetCharacteristicsAsync( partPath, attributeFilter, nameFilter, ushort.MaxValue, true, cancellationToken ).ConfigureAwait( false );
+			IImmutableList<InspectionPlanItem> characteristics = await _InspectionPlanRepository.GetCharacteristicsAsync( partPath, attributeFilter, nameFilter, ushort.MaxValue, true, cancellationToken ).ConfigureAwait( false );
 
-			return InspectionPlanItemCollection.Empty.SetItemRange( parts );
+			return InspectionPlanItemCollection.Empty.SetItemRange( characteristics );
 		}
 
 		#endregion
