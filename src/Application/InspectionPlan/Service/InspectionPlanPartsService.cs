@@ -133,8 +133,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
                 // When a reported item's path is no longer present, whatever still sits below that
                 // path is removed and reported too.
                 if (!newCollection.Contains(modifiedItem.Path)) {
-                    var (newCollectionTmp, removedChildren) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
-                    newCollection = newCollectionTmp;
+                    var (newCollectionAfterRemove, removedChildren) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
+                    newCollection = newCollectionAfterRemove;
                     
                     modifiedItemUuids.UnionWith(removedChildren.Select(item => item.Uuid));
                 }
@@ -156,8 +156,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
                                                .Where(existingChild => !updatedPartsMap.ContainsKey(existingChild.Path))
                                                .ToList();
 
-            var (newCollectionTmp, removedChildren) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentChildren.Select(item => item.Path));
-            newCollection = newCollectionTmp;
+            var (newCollectionFromRangeRemove, removedChildren) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentChildren.Select(item => item.Path));
+            newCollection = newCollectionFromRangeRemove;
             
             modifiedItemUuids.UnionWith(removedChildren.Select(part => part.Uuid));
             
@@ -196,8 +196,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
                                                   .Where(existingChild => !updatedPartsMap.ContainsKey(existingChild.Path))
                                                   .ToList();
 
-            var (newCollectionTmp, removedDescendants) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentDescendants.Select(item => item.Path));
-            newCollection = newCollectionTmp;
+            var (newCollectionFromRangeRemove, removedDescendants) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentDescendants.Select(item => item.Path));
+            newCollection = newCollectionFromRangeRemove;
             
             modifiedItemUuids.UnionWith(removedDescendants.Select(part => part.Uuid));
             
