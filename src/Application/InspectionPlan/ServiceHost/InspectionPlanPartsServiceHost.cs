@@ -36,7 +36,7 @@ public class InspectionPlanPartsServiceHost : IInspectionPlanPartsServiceHost
     this.SetDataSourceInternal(initialDataSourceSession, initialInspectionPlanPartsService);
   }
 
-  private void ModelOnChanged(object sender, InspectionPlanChangedEventArgs e)
+  private void ServiceOnChanged(object sender, InspectionPlanChangedEventArgs e)
   {
     this.Changed?.Invoke(this, e);
   }
@@ -49,7 +49,7 @@ public class InspectionPlanPartsServiceHost : IInspectionPlanPartsServiceHost
     }
 
     // Unsubscribe first so nothing raised during disposal reaches this host's listeners.
-    this.Service.Changed -= this.ModelOnChanged;
+    this.Service.Changed -= this.ServiceOnChanged;
     this.Service.Dispose();
   }
 
@@ -65,13 +65,13 @@ public class InspectionPlanPartsServiceHost : IInspectionPlanPartsServiceHost
       throw new ArgumentNullException(nameof(newService));
     }
 
-    IInspectionPlanPartsService oldModel;
+    IInspectionPlanPartsService oldService;
     lock (this._ServiceChangeLockScope)
     {
-      oldModel = this.Service;
+      oldService = this.Service;
       // Unsubscribed before the swap so a late event from the outgoing service is no longer
       // forwarded as if it came from the current one.
-      oldModel.Changed -= this.ModelOnChanged;
+      oldService.Changed -= this.ServiceOnChanged;
       this.SetDataSourceInternal(dataSourceSession, newService);
     }
 
@@ -82,7 +82,7 @@ public class InspectionPlanPartsServiceHost : IInspectionPlanPartsServiceHost
 
     // The old service is disposed last, only after the swap and after listeners were told about
     // the new one.
-    oldModel.Dispose();
+    oldService.Dispose();
   }
 
   private void SetDataSourceInternal(IDataSourceSession dataSourceSession, IInspectionPlanPartsService newService)
@@ -90,7 +90,7 @@ public class InspectionPlanPartsServiceHost : IInspectionPlanPartsServiceHost
     this.CurrentDataSourceSession = dataSourceSession;
     this.Service = newService;
     // Subscribing here covers both the initial service and every replacement.
-    newService.Changed += this.ModelOnChanged;
+    newService.Changed += this.ServiceOnChanged;
   }
 
   public event EventHandler<InspectionPlanChangedEventArgs> Changed;

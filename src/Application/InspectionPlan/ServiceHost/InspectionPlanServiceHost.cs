@@ -56,10 +56,10 @@ public class InspectionPlanServiceHost : IInspectionPlanServiceHost
       throw new ArgumentNullException(nameof(newService));
     }
 
-    IInspectionPlanService oldModel;
+    IInspectionPlanService oldService;
     lock (this._ServiceChangeLockScope)
     {
-      oldModel = this.Service;
+      oldService = this.Service;
       // Only the session and service references are swapped under the lock; this host forwards no
       // events from the service.
       this.SetDataSourceInternal(dataSourceSession, newService);
@@ -71,7 +71,7 @@ public class InspectionPlanServiceHost : IInspectionPlanServiceHost
     this.Changed?.Invoke(this, EventArgs.Empty);
 
     // Disposed only after the swap and both events.
-    oldModel.Dispose();
+    oldService.Dispose();
   }
 
   private void SetDataSourceInternal(IDataSourceSession dataSourceSession, IInspectionPlanService newService)
