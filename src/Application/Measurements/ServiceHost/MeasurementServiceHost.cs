@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Measurements.Ser
 	{
 		#region Private Methods and Accessor Methods
 
-		private readonly IMeasurementServiceFactory _MeasurementsServiceFactory;
+		private readonly IMeasurementServiceFactory _MeasurementServiceFactory;
 		protected bool IsDisposed;
 		/// <summary>
 		/// This lock makes Service and CurrentDataSourceSession change together during a
@@ -69,7 +69,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Measurements.Ser
 
 		public MeasurementServiceHost(IMeasurementServiceFactory measurementServiceFactory, IDataSourceSession initialDataSourceSession, IMeasurementService initialMeasurementService)
 		{
-			_MeasurementsServiceFactory = measurementServiceFactory ?? throw new ArgumentNullException(nameof(measurementServiceFactory));
+			_MeasurementServiceFactory = measurementServiceFactory ?? throw new ArgumentNullException(nameof(measurementServiceFactory));
 
 			if (initialDataSourceSession == null)
 			{
@@ -152,7 +152,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Measurements.Ser
 		/// <inheritdoc />
 		public Task<bool> CanAcceptDataSource(IDataSourceSession dataSourceSession, CancellationToken cancellationToken)
 		{
-			return Task.FromResult(_MeasurementsServiceFactory.CanCreateFor(dataSourceSession));
+			return Task.FromResult(_MeasurementServiceFactory.CanCreateFor(dataSourceSession));
 		}
 
 		/// <inheritdoc />
@@ -165,7 +165,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Measurements.Ser
 
 			// The new service is created now but stays unused until the handle completes. Until
 			// then the handle is its only holder.
-			var newService = _MeasurementsServiceFactory.Create(dataSourceSession);
+			var newService = _MeasurementServiceFactory.Create(dataSourceSession);
 
 			return Task.FromResult<ICompletionHandle>(new ChangeDataSourceCompletionHandle(this, dataSourceSession, newService));
 		}
