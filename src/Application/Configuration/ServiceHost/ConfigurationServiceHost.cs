@@ -17,7 +17,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Configuration.Se
     {
         private readonly IConfigurationServiceFactory _ConfigurationServiceFactory;
         public IConfigurationService ConfigurationService { get; private set; }
-        private readonly object _SettingsChangeLockScope = new object();
+        private readonly object _ServiceChangeLockScope = new object();
 
         public ConfigurationServiceHost(
             IConfigurationServiceFactory configurationServiceFactory,
@@ -55,7 +55,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Configuration.Se
             }
 
             IConfigurationService oldConfigurationService;
-            lock (_SettingsChangeLockScope)
+            lock (_ServiceChangeLockScope)
             {
                 oldConfigurationService = ConfigurationService;
                 SetDataSourceInternal(dataSourceSession, newConfigurationService);
@@ -69,10 +69,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.Configuration.Se
         }
 
         private void SetDataSourceInternal(IDataSourceSession dataSourceSession,
-            IConfigurationService newSettingsService)
+            IConfigurationService newConfigurationService)
         {
             CurrentDataSourceSession = dataSourceSession;
-            ConfigurationService = newSettingsService;
+            ConfigurationService = newConfigurationService;
         }
 
         #region Implementation of IDisposable
