@@ -189,14 +189,14 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.DataSourceManage
         {
             if( _DataSourceConsumers.Length == 0 )
                 return UnknownDataSourceSession.Instance;
-            var referenceDataSource = _DataSourceConsumers[0].CurrentDataSourceSession;
+            var referenceSession = _DataSourceConsumers[0].CurrentDataSourceSession;
 
             // Sessions are compared by reference, so equal but separate session objects still
             // count as a mismatch.
-            if( _DataSourceConsumers.Any( consumer => !ReferenceEquals( consumer.CurrentDataSourceSession, referenceDataSource ) ) )
-                referenceDataSource = null;
+            if( _DataSourceConsumers.Any( consumer => !ReferenceEquals( consumer.CurrentDataSourceSession, referenceSession ) ) )
+                referenceSession = null;
 
-            return referenceDataSource ?? UnknownDataSourceSession.Instance;
+            return referenceSession ?? UnknownDataSourceSession.Instance;
         }
 
         #endregion
