@@ -133,8 +133,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
                 // When a reported item's path is no longer present, whatever still sits below that
                 // path is removed and reported too.
                 if (!newCollection.Contains(modifiedItem.Path)) {
-                    var (newCollectionAfterRemove, removedChildren) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
-                    newCollection = newCollectionAfterRemove;
+                    (newCollection, var removedChildren) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
                     
                     modifiedItemUuids.UnionWith(removedChildren.Select(item => item.Uuid));
                 }
@@ -156,8 +155,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
                                                .Where(existingChild => !updatedPartsMap.ContainsKey(existingChild.Path))
                                                .ToList();
 
-            var (newCollectionFromRangeRemove, removedChildren) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentChildren.Select(item => item.Path));
-            newCollection = newCollectionFromRangeRemove;
+            (newCollection, var removedChildren) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentChildren.Select(item => item.Path));
             
             modifiedItemUuids.UnionWith(removedChildren.Select(part => part.Uuid));
             
@@ -174,8 +172,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
             foreach (var modifiedItem in modifiedItemsFromRangeSet) {
                 modifiedItemUuids.Add(modifiedItem.Uuid);
                 if (!newCollection.Contains(modifiedItem.Path)) {
-                    var (newCollectionAfterRemove, removedItems) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
-                    newCollection = newCollectionAfterRemove;
+                    (newCollection, var removedItems) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
                     
                     modifiedItemUuids.UnionWith(removedItems.Select(item => item.Uuid));
                 }
@@ -196,8 +193,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
                                                   .Where(existingChild => !updatedPartsMap.ContainsKey(existingChild.Path))
                                                   .ToList();
 
-            var (newCollectionFromRangeRemove, removedDescendants) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentDescendants.Select(item => item.Path));
-            newCollection = newCollectionFromRangeRemove;
+            (newCollection, var removedDescendants) = newCollection.RemoveTreeRangeAndReportRemoved(notPresentDescendants.Select(item => item.Path));
             
             modifiedItemUuids.UnionWith(removedDescendants.Select(part => part.Uuid));
             
@@ -212,8 +208,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.S
             foreach (var modifiedItem in modifiedItemsFromRangeSet) {
                 modifiedItemUuids.Add(modifiedItem.Uuid);
                 if (!newCollection.Contains(modifiedItem.Path)) {
-                    var (newCollectionAfterRemove, removedItems) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
-                    newCollection = newCollectionAfterRemove;
+                    (newCollection, var removedItems) = newCollection.RemoveTreeAndReportRemoved(modifiedItem.Path);
                     
                     modifiedItemUuids.UnionWith(removedItems.Select(item => item.Uuid));
                 }
