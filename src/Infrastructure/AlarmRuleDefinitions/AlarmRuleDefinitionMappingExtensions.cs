@@ -41,7 +41,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefi
 				Description = model.Description,
 				Category = model.Category,
 				Icon = icon,
-				Properties = model.Properties?.ToImmutableDictionary(p => p.Key, p => (string)p.Value),
+				Properties = model.Properties?.ToImmutableDictionary(p => p.Key, p => p.Value),
 				Type = EnumParser<AlarmRuleDefinitionType>.Parse(model.Type),
 				BinaryHash = ContentHash.FromString(model.BinaryHash),
 				PropertyDefinitionCollection = ToPropertyDefinition(model.PropertyDefinitionCollection)
@@ -139,7 +139,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefi
 			// becomes an empty filter set.
 			if (viewModel.Value is JArray arr)
 			{
-				return new AttributeFilterConditions(arr.Select(t => ((JToken)t).ToObject<AlarmService.AttributeFilterConditionViewModel>().CreateCondition()));
+				return new AttributeFilterConditions(arr.Select(t => t.ToObject<AlarmService.AttributeFilterConditionViewModel>().CreateCondition()));
 			}
 
 			return AttributeFilterConditions.Empty;
