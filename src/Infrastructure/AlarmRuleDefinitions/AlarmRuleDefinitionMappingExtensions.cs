@@ -44,13 +44,13 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefi
 				Properties = model.Properties?.ToImmutableDictionary(p => p.Key, p => p.Value),
 				Type = EnumParser<AlarmRuleDefinitionType>.Parse(model.Type),
 				BinaryHash = ContentHash.FromString(model.BinaryHash),
-				PropertyDefinitionCollection = ToPropertyDefinition(model.PropertyDefinitionCollection)
+				PropertyDefinitionCollection = ToPropertyDefinitionCollection(model.PropertyDefinitionCollection)
 			};
 
 			return builder.ToImmutable();
 		}
 
-		private static PropertyDefinitionCollection ToPropertyDefinition(AlarmService.PropertyDefinitionCollectionGetViewModel viewModel)
+		private static PropertyDefinitionCollection ToPropertyDefinitionCollection(AlarmService.PropertyDefinitionCollectionGetViewModel viewModel)
 		{
 			var collection = new PropertyDefinitionCollectionBuilder
 			{
