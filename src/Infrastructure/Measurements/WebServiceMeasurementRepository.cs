@@ -49,7 +49,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 			CancellationToken cancellationToken = default)
 		{
 			// The configuration is passed to ToMeasurement when raw values are converted.
-			var configuration = await (_DataServiceRestClient as IDataServiceRestClientBase<InternalDataServiceFeatureMatrix>).GetConfiguration(cancellationToken);
+			var configuration = await _DataServiceRestClient.GetConfiguration(cancellationToken);
 
 			var filter = new MeasurementValueFilterAttributes { MeasurementUuids = measurementUuids.ToArray(), CharacteristicsUuidList = characteristicUuids?.ToArray() };
 
@@ -85,7 +85,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 			[CanBeNull] AttributeFilterConditions attributeFilters,
 			CancellationToken cancellationToken = default)
 		{
-			var configuration = await (_DataServiceRestClient as IDataServiceRestClientBase<InternalDataServiceFeatureMatrix>).GetConfiguration(cancellationToken);
+			var configuration = await _DataServiceRestClient.GetConfiguration(cancellationToken);
 
 			var referenceMeasuredDate = referenceMeasurement.MeasuredDate();
 
@@ -130,7 +130,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 			[CanBeNull] AttributeFilterConditions attributeFilters,
 			CancellationToken cancellationToken = default)
 		{
-			var configuration = await (_DataServiceRestClient as IDataServiceRestClientBase<InternalDataServiceFeatureMatrix>).GetConfiguration(cancellationToken);
+			var configuration = await _DataServiceRestClient.GetConfiguration(cancellationToken);
 
 			var referenceMeasuredDate = referenceMeasurement.MeasuredDate();
 			// The window is open at both ends: after the reference date and before reference +
