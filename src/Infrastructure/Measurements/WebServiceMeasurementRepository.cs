@@ -137,7 +137,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 			// interval when searching forward, or after reference - interval and before the
 			// reference date when searching backward. For a 1 h interval backward from 10:00, the
 			// window is after 09:00 and before 10:00.
-			var searchEndDate = searchDirection == SearchDirection.Forward
+			var minDate = searchDirection == SearchDirection.Forward
 				                    ? referenceMeasuredDate
 				                    : referenceMeasuredDate - searchInterval;
 
@@ -145,10 +145,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 			                               {
 				                               Attribute = MeasuredDateAttributeKey,
 				                               Operation = Operation.GreaterThan,
-				                               Value = ConvertDate(searchEndDate)
+				                               Value = ConvertDate(minDate)
 			                               };
 
-			var searchStartDate = searchDirection == SearchDirection.Forward
+			var maxDate = searchDirection == SearchDirection.Forward
 				                      ? referenceMeasuredDate + searchInterval
 				                      : referenceMeasuredDate;
 
@@ -156,7 +156,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
 			                            {
 				                            Attribute = MeasuredDateAttributeKey,
 				                            Operation = Operation.LessThan,
-				                            Value = ConvertDate(searchStartDate)
+				                            Value = ConvertDate(maxDate)
 			                            };
 
 			GenericSearchCondition searchCondition = new GenericSearchAnd(new GenericSearchCondition[] { greaterThanDateCondition, lessThanDateCondition });
