@@ -2,6 +2,7 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.EntityAttributes;
 
@@ -20,7 +21,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Measurements
         /// </summary>
         public static DateTimeOffset MeasuredDate(this Measurement measurement)
         {
-            return measurement.Attributes.GetDateValue(4) ?? measurement.Created;
+            return measurement.Attributes.GetDateValue(EntityAttribute.MeasurementTimeAttrKey) ?? measurement.Created;
         }
 
         /// <summary>
