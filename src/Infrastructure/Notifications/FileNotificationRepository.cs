@@ -177,11 +177,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 			{
 				// The file must already exist: opening it with FileMode.Open throws, which makes a
 				// missing file a write error here.
-				var nullableDictionary = LoadNotifications(FileName);			
+				var storedNotifications = LoadNotifications(FileName);			
 
 				var notificationDictionary = new Dictionary<Guid, Notification>();
 
-				foreach (var notification in nullableDictionary)
+				foreach (var notification in storedNotifications)
 				{
 					notificationDictionary[notification.Uuid] = notification;
 				}
@@ -214,11 +214,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 			lock (_WriteLock)
 			try
 			{
-				var nullableDictionary = LoadNotifications(FileName);
+				var storedNotifications = LoadNotifications(FileName);
 
 				var notificationDictionary = new Dictionary<Guid, Notification>();
 
-				foreach (var notification in nullableDictionary)
+				foreach (var notification in storedNotifications)
 				{
 					notificationDictionary[notification.Uuid] = notification;
 				}
