@@ -82,11 +82,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
 
 				// The value must be a JSON array of condition view models, for example
 				// "[{...},{...}]"; an object or malformed text ends up in the catch.
-				var jObject = JArray.Parse(propertyString);
+				var jArray = JArray.Parse(propertyString);
 
 				// Select is lazy; the constructor is assumed to enumerate it here, so conversion
 				// errors are raised inside the try.
-				var conditions = jObject.Select(t => t.ToObject<AlarmService.AttributeFilterConditionViewModel>().CreateCondition());
+				var conditions = jArray.Select(t => t.ToObject<AlarmService.AttributeFilterConditionViewModel>().CreateCondition());
 				return new AttributeFilterConditions(conditions);
 			}
 			catch (Exception e)
