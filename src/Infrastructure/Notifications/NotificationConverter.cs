@@ -255,8 +255,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.Notifications
             // ends the list.
             while (reader.Read() && reader.TokenType == JsonToken.StartObject)
             {
-                NotificationProperty notificationProperty = ReadNotificationProperty(reader, serializer);
-                properties.Add(notificationProperty);
+                properties.Add(ReadNotificationProperty(reader, serializer));
              }
 
             return  properties.ToImmutableList();
