@@ -23,11 +23,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		{
 			var part = SampleDataFactory.CreatePart("PartF");
 
-			var csX = SampleDataFactory.CreateCharacteristic(part, "X", -3.0, 3);
-			var csY = SampleDataFactory.CreateCharacteristic(part, "Y", -2.5, 2.5);
+			var characteristicX = SampleDataFactory.CreateCharacteristic(part, "X", -3.0, 3);
+			var characteristicY = SampleDataFactory.CreateCharacteristic(part, "Y", -2.5, 2.5);
 
 			var measurements = new List<Measurement>();
-			SampleDataFactory.FillMeasurements(measurements, DateTimeOffset.UtcNow, new[] { 1.2, -2.5, -1.4, -2.7, 2.1, 0.3, 1.3, 0.5, 1.0, -0.2, 0.4, -0.5, 2.5, 1.5 }, part.Uuid, csX.Uuid, csY.Uuid);
+			SampleDataFactory.FillMeasurements(measurements, DateTimeOffset.UtcNow, new[] { 1.2, -2.5, -1.4, -2.7, 2.1, 0.3, 1.3, 0.5, 1.0, -0.2, 0.4, -0.5, 2.5, 1.5 }, part.Uuid, characteristicX.Uuid, characteristicY.Uuid);
 
 			// Copied so that the context values stay out of the alert's measurement list and the
 			// count in the message; only the 14 filled values are reported.
@@ -35,9 +35,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			var first = measurements.First();
 			// First and last are taken from the filled list, so the context values are placed
 			// around the alerted range rather than around each other.
-			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsBefore(first, 20, csX, csY));
+			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsBefore(first, 20, characteristicX, characteristicY));
 			var last = measurements.Last();
-			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsAfter(last, 20, csX, csY));
+			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsAfter(last, 20, characteristicX, characteristicY));
 
 			var measurementDateStart = measurements.First().Created;
 			var measurementDateEnd = measurements.Last().Created;
@@ -45,7 +45,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			// The dates are shown in local time and in the builder's culture, while the count is
 			// the number of alerted measurements only, e.g. 14 here.
 			var message = $"In the period from {measurementDateStart.ToLocalTime().ToString("d", builder.Culture)} until {string.Format("{0}, {1} ", measurementDateEnd.ToLocalTime().ToString("d", builder.Culture), measurements.Count)}" +
-				$"measured values of characteristic '{csX.Name}' were notable." + Environment.NewLine +
+				$"measured values of characteristic '{characteristicX.Name}' were notable." + Environment.NewLine +
 				Environment.NewLine +
 				"The measured values created an oscillating progress (alternately ascending and descending).";
 
@@ -58,21 +58,21 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			// slightly.
 			var notification = new NotificationBuilder {
 				Uuid = Guid.NewGuid(),
-				Subject = $"Measured values of '{csX.Name}' in oscillation",
+				Subject = $"Measured values of '{characteristicX.Name}' in oscillation",
 				Message = message,
 				Source = "Measured value oscillation",
 				Created = DateTimeOffset.UtcNow,
 				SyncTimestamp = DateTimeOffset.UtcNow,
 				Type = "Oscillation",
 				PartUuids = ImmutableList.ToImmutableList(new[] { part.Uuid }),
-				CharacteristicUuids = ImmutableList.ToImmutableList(new[] { csX.Uuid }),
+				CharacteristicUuids = ImmutableList.ToImmutableList(new[] { characteristicX.Uuid }),
 				MeasurementUuids = ImmutableList.ToImmutableList(measurements.Select(m => m.Uuid)),
 				Properties = ImmutableList.ToImmutableList(properties),
 			}.ToNotification();
 
 			// The root item added in CreateSampleDataSet must already be present; this part and
 			// its characteristics come after it.
-			builder.InspectionPlanItems.AddRange(new[] { part, csX, csY });
+			builder.InspectionPlanItems.AddRange(new[] { part, characteristicX, characteristicY });
 			builder.Measurements.AddRange(sampleMeasurements);
 			builder.Notifications.Add(notification);
 		}
@@ -85,8 +85,8 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		{
 			var part = SampleDataFactory.CreatePart("Part L");
 
-			var csX = SampleDataFactory.CreateCharacteristic(part, "X", -10.0, -5);
-			var csY = SampleDataFactory.CreateCharacteristic(part, "Y", -2.5, 2.5);
+			var characteristicX = SampleDataFactory.CreateCharacteristic(part, "X", -10.0, -5);
+			var characteristicY = SampleDataFactory.CreateCharacteristic(part, "Y", -2.5, 2.5);
 
 			var values = new List<double> {
 				-12.0, -10.0, -10.3, -5.0, -5.6, -5.0, -5.6, -5.0, -5.6, -4.0,
@@ -96,19 +96,19 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			values.AddRange(new[] { -3.9, -7.6, -4.8, -7.1, -5.0, -5.1, -4.0, -5.6, -3.9, -7.0, -5.0, -6.0, -5.0, -8.0, -3.0, -6.0, -4.5 });
 
 			var measurements = new List<Measurement>();
-			SampleDataFactory.FillMeasurements(measurements, DateTimeOffset.UtcNow, values.ToArray(), part.Uuid, csX.Uuid, csY.Uuid);
+			SampleDataFactory.FillMeasurements(measurements, DateTimeOffset.UtcNow, values.ToArray(), part.Uuid, characteristicX.Uuid, characteristicY.Uuid);
 
 			var sampleMeasurements = measurements.ToList();
 			var first = measurements[0];
-			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsBefore(first, 20, csX, csY));
+			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsBefore(first, 20, characteristicX, characteristicY));
 			var last = measurements[measurements.Count - 1];
-			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsAfter(last, 2, csX, csY));
+			sampleMeasurements.AddRange(SampleDataFactory.CreateMeasurementsAfter(last, 2, characteristicX, characteristicY));
 
 			var measurementDateStart = measurements[0].Created;
 			var measurementDateEnd = measurements[measurements.Count - 1].Created;
 
 			var message = $"In the period from {measurementDateStart.ToLocalTime().ToString("d", builder.Culture)} until {string.Format("{0}, {1} ", measurementDateEnd.ToLocalTime().ToString("d", builder.Culture), measurements.Count)}" +
-				$"measured values of characteristic '{csX.Name}' were notable." + Environment.NewLine +
+				$"measured values of characteristic '{characteristicX.Name}' were notable." + Environment.NewLine +
 				Environment.NewLine +
 				"The measured values created an oscillating progress (alternately ascending and descending).";
 
@@ -119,19 +119,19 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 
 			var notification = new NotificationBuilder {
 				Uuid = Guid.NewGuid(),
-				Subject = $"Measured values of '{csX.Name}' in oscillation",
+				Subject = $"Measured values of '{characteristicX.Name}' in oscillation",
 				Message = message,
 				Source = "Measured value oscillation",
 				Created = DateTimeOffset.UtcNow,
 				SyncTimestamp = DateTimeOffset.UtcNow,
 				Type = "Oscillation",
 				PartUuids = ImmutableList.ToImmutableList(new[] { part.Uuid }),
-				CharacteristicUuids = ImmutableList.ToImmutableList(new[] { csX.Uuid }),
+				CharacteristicUuids = ImmutableList.ToImmutableList(new[] { characteristicX.Uuid }),
 				MeasurementUuids = ImmutableList.ToImmutableList(measurements.Select(m => m.Uuid)),
 				Properties = ImmutableList.ToImmutableList(properties),
 			}.ToNotification();
 
-			builder.InspectionPlanItems.AddRange(new[] { part, csX, csY });
+			builder.InspectionPlanItems.AddRange(new[] { part, characteristicX, characteristicY });
 			builder.Measurements.AddRange(sampleMeasurements);
 			builder.Notifications.Add(notification);
 		}
