@@ -225,7 +225,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 													  .Insert( EntityAttribute.CreateStringAttribute( 10, "Machine 213" ) )
 													  .Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( 96, 1 ) );
 
-			var measurementBilder = new MeasurementBuilder
+			var measurementBuilder = new MeasurementBuilder
 			{
 				Uuid = Guid.NewGuid(),
 				PartUuid = part.Uuid,
@@ -233,7 +233,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				Values = ImmutableList.ToImmutableList( new[] { measuredValue } )
 			};
 
-			return measurementBilder.ToImmutable();
+			return measurementBuilder.ToImmutable();
 		}
 
 		#endregion
