@@ -205,7 +205,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 					var characteristic = charList[index];
 
 					characteristics.Add( characteristic );
-					measurements.Add( GetRandomMeasurements( part, characteristic ) );
+					measurements.Add( CreateMeasurement( part, characteristic ) );
 				}
 			}
 
@@ -216,7 +216,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		/// Creates one measurement of the part with a single value of 1 for the characteristic. It
 		/// also carries a current UTC date, two text attributes and catalog index 1.
 		/// </summary>
-		private static Measurement GetRandomMeasurements( InspectionPlanItem part, InspectionPlanItem characteristic )
+		private static Measurement CreateMeasurement( InspectionPlanItem part, InspectionPlanItem characteristic )
 		{
 			var measuredValue = new MeasuredValue( characteristic.Uuid, 1 );
 			var attributes = EntityAttributeCollection.Empty
