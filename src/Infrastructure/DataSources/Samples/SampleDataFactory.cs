@@ -88,7 +88,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                 // hour before the base measurement and none coincides with it.
                 var hourOffset = -count + i;
                 var measurementBuilder = CreateMeasurementBuilder(baseMeasurement.PartUuid,
-                    baseMeasurement.Created.AddHours(hourOffset), characteristics.Select(CreatedMeasuredValue));
+                    baseMeasurement.Created.AddHours(hourOffset), characteristics.Select(CreateMeasuredValue));
                 result.Add(measurementBuilder.ToImmutable());
             }
             return result;
@@ -103,7 +103,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                 // side of the base time.
                 var hourOffset = 1 + i;
                 var measurementBuilder = CreateMeasurementBuilder(baseMeasurement.PartUuid,
-                    baseMeasurement.Created.AddHours(hourOffset), characteristics.Select(CreatedMeasuredValue));
+                    baseMeasurement.Created.AddHours(hourOffset), characteristics.Select(CreateMeasuredValue));
                 result.Add(measurementBuilder.ToImmutable());
             }
             return result;
@@ -131,7 +131,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
             return builder;
         }
 
-        private static MeasuredValue CreatedMeasuredValue(InspectionPlanItem characteristic)
+        private static MeasuredValue CreateMeasuredValue(InspectionPlanItem characteristic)
         {
             // Both deviation attributes must be present, since .Value is read without a check;
             // characteristics built without both limits fail here.
@@ -162,7 +162,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
         {
             var attributes = EntityAttributeCollection.Empty;
 
-            // A missing limit leaves its attribute out entirely, which CreatedMeasuredValue cannot
+            // A missing limit leaves its attribute out entirely, which CreateMeasuredValue cannot
             // handle.
             if (lowerLimit != null)
             {
