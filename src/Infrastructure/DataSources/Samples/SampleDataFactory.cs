@@ -119,7 +119,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                 .Insert(EntityAttribute.CreateStringAttribute(EntityAttribute.MeasurementInspectorNameAttrKey, "Max Mustermann"))
                 .Insert(EntityAttribute.CreateStringAttribute(EntityAttribute.MeasurementMachineNameAttrKey, "Machine 213"))
                 .Insert(EntityAttribute.CreateCatalogEntryIndexAttribute(EntityAttribute.MeasurementStatus, 1));
-            var builder = new MeasurementBuilder
+            return new MeasurementBuilder
             {
                 Uuid = Guid.NewGuid(),
                 PartUuid = partUuid,
@@ -128,7 +128,6 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
                 Attributes = customAttributes,
                 Values = values.ToImmutableList()
             };
-            return builder;
         }
 
         private static MeasuredValue CreateMeasuredValue(InspectionPlanItem characteristic)
@@ -142,9 +141,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
             // in 0.01 steps. If both limits floor to the same integer, Next returns that integer;
             // if lower exceeds upper it throws.
             var measuredValue = (double)Random.Next((int)Math.Floor(lowerDeviation), (int)Math.Floor(upperDeviation)) / 100;
-            var value = new MeasuredValue(characteristic.Uuid, measuredValue);
-
-            return value;
+            return new MeasuredValue(characteristic.Uuid, measuredValue);
         }
 
         public static InspectionPlanItem CreateCharacteristic([NotNull] InspectionPlanItem part, string name,
