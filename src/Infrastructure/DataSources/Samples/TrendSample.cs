@@ -431,8 +431,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
             offset = lastValue;
             // The second characteristic receives an arbitrary non-negative integer from
             // random.Next(); only the trend characteristic follows the trend.
-            var creator = SampleDataFactory.CreateMeasurementBuilder(parameters.PartId, date, new MeasuredValue(parameters.CharacteristicId, lastValue), new MeasuredValue(parameters.AnyCharacteristicId, random.Next())).ToImmutable();
-            parameters.MeasurementCollection.Add(creator);
+            parameters.MeasurementCollection.Add(SampleDataFactory.CreateMeasurementBuilder(parameters.PartId, date, new MeasuredValue(parameters.CharacteristicId, lastValue), new MeasuredValue(parameters.AnyCharacteristicId, random.Next())).ToImmutable());
          }
       }
 
