@@ -268,8 +268,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		/// </summary>
 		private static string GetLimitLocalization( WellKnownToleranceLimits limit, CultureInfo culture )
 		{
-			var resourceManager = typeof( WellKnownToleranceLimits );
-			return ResourceHelper.Get( resourceManager, limit.ToString(), culture );
+			return ResourceHelper.Get( typeof( WellKnownToleranceLimits ), limit.ToString(), culture );
 		}
 
 		#endregion
