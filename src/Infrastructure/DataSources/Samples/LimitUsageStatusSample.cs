@@ -54,11 +54,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		private static void AddSampleWithBothBoundariesAboveZero( SampleDataSetBuilder builder )
 		{
 			// Both limits lie above zero, so every value of characteristic A is positive.
-			var partCTolerance = new Tolerance( 4.5, 7.5 );
+			var tolerance = new Tolerance( 4.5, 7.5 );
 
 			var part = SampleDataFactory.CreatePart( "PartA" );
 
-			var characteristicA = SampleDataFactory.CreateCharacteristic( part, "A", lowerTol: partCTolerance.LowerTol, upperTol: partCTolerance.UpperTol );
+			var characteristicA = SampleDataFactory.CreateCharacteristic( part, "A", lowerTol: tolerance.LowerTol, upperTol: tolerance.UpperTol );
 			var characteristicB = SampleDataFactory.CreateCharacteristic( part, "B", lowerTol: -0.5, upperTol: 0.5 );
 
 			var measurements = new List<Measurement>();
