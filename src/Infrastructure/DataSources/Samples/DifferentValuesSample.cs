@@ -220,10 +220,10 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		{
 			var measuredValue = new MeasuredValue( characteristic.Uuid, 1 );
 			var attributes = EntityAttributeCollection.Empty
-													  .Insert( EntityAttribute.CreateDateAttribute( 4, DateTimeOffset.UtcNow ) )
-													  .Insert( EntityAttribute.CreateStringAttribute( 9, "Check this measurement" ) )
-													  .Insert( EntityAttribute.CreateStringAttribute( 10, "Machine 213" ) )
-													  .Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( 96, 1 ) );
+													  .Insert( EntityAttribute.CreateDateAttribute( EntityAttribute.MeasurementTimeAttrKey, DateTimeOffset.UtcNow ) )
+													  .Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementCommentAttrKey, "Check this measurement" ) )
+													  .Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementMachineNameAttrKey, "Machine 213" ) )
+													  .Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( EntityAttribute.MeasurementStatus, 1 ) );
 
 			var measurementBuilder = new MeasurementBuilder
 			{

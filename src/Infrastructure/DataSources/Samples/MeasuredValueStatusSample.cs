@@ -5,6 +5,7 @@ using System.Linq;
 using AlarmService;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.AttributeFilter;
+using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.EntityAttributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Measurements;
 using Zenlelio.WELVIREL.PiWeb.Common.Domain.Immutable.Core.Notifications;
 using Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.AlarmRuleDefinitions;
@@ -57,7 +58,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 			var conditions = new AttributeFilterConditions(
 				new[]
 				{
-					new AttributeFilterCondition(2003, Api.DataService.Rest.Operation.Equal, "FilterTest")
+					new AttributeFilterCondition(EntityAttribute.CharacteristicAbbreviation, Api.DataService.Rest.Operation.Equal, "FilterTest")
 				});
 
 			// Only this first sample carries a characteristic filter property; the other two

@@ -80,11 +80,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				new MeasuredValue( char6.Uuid, 1.5 ),
 			}.ToImmutableList();
 			var attributes = EntityAttributeCollection.Empty
-				.Insert( EntityAttribute.CreateDateAttribute( 4, createdOn ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 9, "Check this measurement" ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 8, "Max Mustermann" ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 10, "Machine 213" ) )
-				.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( 96, 1 ) );
+				.Insert( EntityAttribute.CreateDateAttribute( EntityAttribute.MeasurementTimeAttrKey, createdOn ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementCommentAttrKey, "Check this measurement" ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementInspectorNameAttrKey, "Max Mustermann" ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementMachineNameAttrKey, "Machine 213" ) )
+				.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( EntityAttribute.MeasurementStatus, 1 ) );
 			var measurement = new MeasurementBuilder
 			{
 				Uuid = Guid.NewGuid(),
@@ -168,11 +168,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				new MeasuredValue( char6.Uuid, 1.5 ),
 			}.ToImmutableList();
 			var attributes = EntityAttributeCollection.Empty
-				.Insert( EntityAttribute.CreateDateAttribute( 4, createdOn ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 9, "Check this measurement" ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 8, "Max Mustermann" ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 10, "Machine 213" ) )
-				.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( 96, 1 ) );
+				.Insert( EntityAttribute.CreateDateAttribute( EntityAttribute.MeasurementTimeAttrKey, createdOn ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementCommentAttrKey, "Check this measurement" ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementInspectorNameAttrKey, "Max Mustermann" ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementMachineNameAttrKey, "Machine 213" ) )
+				.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( EntityAttribute.MeasurementStatus, 1 ) );
 			var measurement = new MeasurementBuilder
 			{
 				Uuid = Guid.NewGuid(),
@@ -258,11 +258,11 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 				new MeasuredValue( char6.Uuid, 1.5 ),
 			}.ToImmutableList();
 			var attributes = EntityAttributeCollection.Empty
-				.Insert( EntityAttribute.CreateDateAttribute( 4, createdOn ) )
-				.Insert( EntityAttribute.CreateStringAttribute( 9, "Check this measurement" ) )
+				.Insert( EntityAttribute.CreateDateAttribute( EntityAttribute.MeasurementTimeAttrKey, createdOn ) )
+				.Insert( EntityAttribute.CreateStringAttribute( EntityAttribute.MeasurementCommentAttrKey, "Check this measurement" ) )
 				.Insert( EntityAttribute.CreateStringAttribute( 6, "555" ) )
 				.Insert( EntityAttribute.CreateStringAttribute( 14, "Part Id" ) )
-				.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( 96, 2 ) );
+				.Insert( EntityAttribute.CreateCatalogEntryIndexAttribute( EntityAttribute.MeasurementStatus, 2 ) );
 			var measurement = new MeasurementBuilder
 			{
 				Uuid = Guid.NewGuid(),
