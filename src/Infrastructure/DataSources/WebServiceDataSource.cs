@@ -71,7 +71,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources
 				throw new ArgumentNullException( nameof( loginRequestHandler ) );
 
 			// The handler is required, while a null initial credential is passed through.
-			return await WebServiceDataSourceSession.Create( this, loginRequestHandler, initialCredential ); ;
+			return await WebServiceDataSourceSession.Create( this, loginRequestHandler, initialCredential );
 		}
 
 		public bool Equals( IDataSource other )
