@@ -56,10 +56,9 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		{
 			var part = SampleDataFactory.CreatePart( "Part A" );
 
-			var utcNow = DateTimeOffset.UtcNow;
 			// Every sample is dated four days back from the current UTC time, so the data always
 			// looks recent whenever it is built.
-			var createdOn = utcNow.AddDays( -4 );
+			var createdOn = DateTimeOffset.UtcNow.AddDays( -4 );
 
 			var char1 = SampleDataFactory.CreateCharacteristic( part, "Char 1", -2, 2 );
 			var char2 = SampleDataFactory.CreateCharacteristic( part, "Char 2", -1, 1 );
@@ -149,8 +148,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		{
 			var part = SampleDataFactory.CreatePart( "Part C" );
 
-			var utcNow = DateTimeOffset.UtcNow;
-			var createdOn = utcNow.AddDays( -4 );
+			var createdOn = DateTimeOffset.UtcNow.AddDays( -4 );
 
 			var char1 = SampleDataFactory.CreateCharacteristic( part, "Char 1", -2, 2 );
 			var char2 = SampleDataFactory.CreateCharacteristic( part, "Char 2", -1, 1 );
@@ -237,8 +235,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Infrastructure.DataSources.S
 		{
 			var part = SampleDataFactory.CreatePart( "Part B" );
 
-			var utcNow = DateTimeOffset.UtcNow;
-			var createdOn = utcNow.AddDays( -4 );
+			var createdOn = DateTimeOffset.UtcNow.AddDays( -4 );
 
 			var char1 = SampleDataFactory.CreateCharacteristic( part, "Char 1", -2, 2 );
 			var char2 = SampleDataFactory.CreateCharacteristic( part, "Char 2", -1, 1 );
