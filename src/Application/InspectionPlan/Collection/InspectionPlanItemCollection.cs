@@ -148,7 +148,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.C
 			if (entriesByUuidImmutable == this._EntriesByUuid && entriesByPathImmutable == this._EntriesByPath)
 				return this;
 
-			return new InspectionPlanItemCollection(entriesByUuid.ToImmutable(), entriesByPath.ToImmutable());
+			return new InspectionPlanItemCollection(entriesByUuidImmutable, entriesByPathImmutable);
 		}
 
 		/// <summary>
@@ -728,7 +728,7 @@ namespace Zenlelio.WELVIREL.PiWeb.NotificationsBase.Application.InspectionPlan.C
 			// Enumeration yields each item once because both dictionaries hold the same items. The
 			// order follows the immutable dictionary's hashing and is not a tree or insertion
 			// order.
-			return this._EntriesByPath.Values.GetEnumerator(); // we only want to return entries, not the pairs in this.entriesByUuid
+			return this._EntriesByPath.Values.GetEnumerator(); // only the items, not the key/value pairs of the dictionary
 		}
 
 		/// <inheritdoc />
